@@ -1,0 +1,7 @@
+namespace Civil3DConnect.Proxies
+{
+    public interface IDocumentCollectionProxy
+    {
+        IDocumentProxy MdiActiveDocument { get; }
+    }
+}

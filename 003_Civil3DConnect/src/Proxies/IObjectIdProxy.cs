@@ -1,0 +1,12 @@
+namespace Civil3DConnect.Proxies
+{
+    public interface IObjectIdProxy
+    {
+        IHandleProxy Handle { get; }
+        /// <summary>
+        /// Call IsNull before opening the object behind this id.
+        /// </summary>
+        bool IsNull();
+        IDBObjectProxy GetObjectForWrite();
+    }
+}
