@@ -121,10 +121,6 @@ namespace Cyvovo.Novapoint.Service.Commands
         DELETE_FEATURE_COMMAND = 97,
         GET_QUADRIMODEL_GUID = 98,
 
-        /// <summary>
-        /// Shared by CreateMapTileCommand and GetCapabilitiesCommand, so the receiver cannot tell
-        /// them apart by id alone.
-        /// </summary>
         WMS_CREATE_MAP_TILE = 99,
         GENERIC_FEATURE = 100,
         GENERIC_FEATURE_TO_TEMP_QUADRI = 101,

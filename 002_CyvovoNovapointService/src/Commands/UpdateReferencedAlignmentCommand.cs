@@ -94,11 +94,6 @@ namespace Cyvovo.Novapoint.Service.Commands
             stream.Read(out mode);
             UpdateMode = mode;
 
-            // Decode reads a string here into a local that is never used; Encode writes nothing at
-            // this spot.
-            string sampledataStr;
-            stream.Read(out sampledataStr);
-
             int atype;
             stream.Read(out atype);
             AlignmentType = atype;

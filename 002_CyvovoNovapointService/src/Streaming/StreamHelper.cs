@@ -87,11 +87,6 @@ namespace Cyvovo.Novapoint.Service.Streaming
                 }
 
                 var received = new MemoryStream();
-                // The frame is assembled after offset leading zero bytes. Assigning Data then
-                // appends all of them at the stream position, so zeros are written in front of the
-                // payload.
-                received.SetLength(offset);
-                received.Position = offset;
                 // The chunk is capped at 80 KB, which keeps each buffer below the
                 // large-object-heap threshold.
                 byte[] chunk = new byte[Math.Min(remaining, 81920)];

@@ -29,12 +29,9 @@ namespace Cyvovo.Novapoint.Service.Commands.WMS
             get { return m_result; }
         }
 
-        /// <summary>
-        /// This reports the same id as CreateMapTileCommand, not WMS_GET_CAPABILITIES.
-        /// </summary>
         public override CommandIds CommandId
         {
-            get { return CommandIds.WMS_CREATE_MAP_TILE; }
+            get { return CommandIds.WMS_GET_CAPABILITIES; }
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace Cyvovo.Novapoint.Service.Commands.WMS
         {
             base.Decode(stream);
             //Read area to extract 
-            stream.Read(out m_taskName, System.Text.Encoding.Default);
+            stream.Read(out m_taskName);
             stream.Read(out m_crsId);
 
             stream.Read(out this.m_minX);

@@ -60,7 +60,7 @@ namespace Cyvovo.Novapoint.Service.Commands.WMS
             // follow it on the stream.
             if (m_errorCode == 0)
             {
-                MemoryStream buffer = new MemoryStream(new byte[stream.TotalSize - stream.CurrentPosition]);
+                MemoryStream buffer = new MemoryStream(stream.Data, stream.CurrentPosition, stream.TotalSize - stream.CurrentPosition);
                 
                 Image = new Bitmap(buffer);
             }
