@@ -3,9 +3,9 @@ using System;
 namespace Brimeto.Quadri.ConnectorCommon.Logging {
   public interface ILogger {
     /// <summary>
-    /// The exception is optional and defaults to null.
+    /// The level defaults to Info and the exception to null.
     /// </summary>
-    void Log(string message, LogEntryType level, Exception exception = null);
+    void Log(string message, LogEntryType level = LogEntryType.Info, Exception exception = null);
 
     /// <summary>
     /// Subscribers receive only the message and level, never the exception.
@@ -20,9 +20,11 @@ namespace Brimeto.Quadri.ConnectorCommon.Logging {
   /// </summary>
   public enum LogEntryType {
     /// <summary>
-    /// The order of the values is not a severity order, because INFO comes last.
+    /// The order of the values is not a severity order, because Info comes last.
+    /// The other spellings are the same values as the nearest of these four.
     /// </summary>
-    DEBUG, WARN, ERROR, INFO
+    Debug, Warning, Error, Info,
+    Information = Info, INFORMATION = Info, PositiveOutcome = Info, WARNING = Warning, Detail = Debug, TRACE = Debug
   }
 
   public delegate void LogEventDelegate(string message, LogEntryType level);
