@@ -1,9 +1,10 @@
 namespace Cyvovo.Novapoint.Service
 {
     /// <summary>
-    /// Information about the active Quadri model. No caller reads any of it yet.
+    /// Information about the active Quadri model.
     /// </summary>
     public class ModelInfo
     {
+        public string Name { get; set; }
     }
 }

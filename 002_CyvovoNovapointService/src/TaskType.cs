@@ -1,13 +1,21 @@
+using System;
+using System.Collections.Generic;
+
 namespace Cyvovo.Novapoint.Service
 {
     /// <summary>
-    /// A Quadri task as the client API hands it out.
+    /// A Quadri task as the client API hands it out: one node of the task tree, with its children
+    /// when they were asked for.
     /// </summary>
     public class TaskType
     {
         public enum TaskType_Type
         {
-            TT_TASK
+            TT_TASK,
+            TT_FOLDER,
+            TT_GENERALDESIGN,
+            TT_ALIGNMENT,
+            TT_TEXTURE
         }
 
         public enum ReservationStatus
@@ -23,5 +31,20 @@ namespace Cyvovo.Novapoint.Service
         }
 
         public TaskType_Type Type { get; }
+
+        public Guid GUID { get; set; }
+
+        /// <summary>
+        /// The folder id for a task folder, 0 for a task.
+        /// </summary>
+        public long ID { get; set; }
+
+        public string Name { get; set; }
+
+        public ReservationStatus Status { get; set; }
+
+        public DateTime Time { get; set; }
+
+        public List<TaskType> Children { get; } = new List<TaskType>();
     }
 }
