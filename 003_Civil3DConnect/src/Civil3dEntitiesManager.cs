@@ -16,7 +16,7 @@ using Brimeto.Quadri.ConnectorCommon.UI.Models;
 using ApplicationServices = Autodesk.AutoCAD.ApplicationServices;
 using System.Threading;
 using System.Windows.Forms;
-using Cyvovo.Novapoint.NDAPI.DCM_NDAPI;
+using static Cyvovo.Novapoint.NDAPI.DCM_NDAPI;
 using Autodesk.Civil.Settings;
 using System.Collections.Generic;
 using Novapoint.Service.TaskConnector;

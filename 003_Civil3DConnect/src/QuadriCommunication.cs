@@ -19,7 +19,7 @@ using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Brimeto.Quadri.ConnectorCommon.UI;
 using Brimeto.Quadri.ConnectorCommon.UI.Models;
-using Cyvovo.Novapoint.NDAPI.DCM_NDAPI;
+using static Cyvovo.Novapoint.NDAPI.DCM_NDAPI;
 using Cyvovo.Novapoint.Service.APINativeMap;
 using Cyvovo.Novapoint.Service.CommonBasis;
 using Cyvovo.Novapoint.Service.LocationQuery;
