@@ -92,18 +92,23 @@ public partial class DCM_NDAPI
         return new Guid(Convert.FromBase64String(base64Guid)).ToString();
     }
 
+    /// <summary>
+    /// Versions that fail the check come back as 0.0.
+    /// </summary>
     public int VersionNumber(out Version mainApplicationVersion, out Version taskConnectorVersion)
     {
-        mainApplicationVersion = MainApplicationVersion;
-        taskConnectorVersion = TaskConnectorVersion;
-        return CheckVersions();
+        int err = CheckVersions();
+        mainApplicationVersion = err == Ok ? MainApplicationVersion : new Version();
+        taskConnectorVersion = err == Ok ? TaskConnectorVersion : new Version();
+        return err;
     }
 
     public int VersionNumberQuadriDll(out Version quadriDllVersion, out Version taskConnectorVersion)
     {
-        quadriDllVersion = QuadriDllVersion;
-        taskConnectorVersion = TaskConnectorVersion;
-        return CheckVersions();
+        int err = CheckVersions();
+        quadriDllVersion = err == Ok ? QuadriDllVersion : new Version();
+        taskConnectorVersion = err == Ok ? TaskConnectorVersion : new Version();
+        return err;
     }
 
     public void VersionNumberCheckFlag(bool checkVersions)

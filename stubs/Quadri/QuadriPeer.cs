@@ -62,15 +62,15 @@ internal class QuadriPeer : ICommandInvokerStrategy
             command.Decode(request);
             TriangleSet triangles = command is TriangulateBoundedSurfaceCommand triangulate
                 ? Shapes.Triangulate(triangulate.Surface)
-                : Shapes.Tessellate(((TessellateExtrusionCommand)command).Extrusion, ((TessellateExtrusionCommand)command).FillEnds, ((TessellateExtrusionCommand)command).ChordHeight);
+                : command is TessellateExtrusionCommand tessellate ? Shapes.Tessellate(tessellate.Extrusion, tessellate.FillEnds, tessellate.ChordHeight) : null;
             command.Result.ErrorCode = triangles == null ? InvalidParam : 0;
             if (command.Result is TriangulateBoundedSurfaceCommandResult surfaceResult)
             {
                 surfaceResult.Triangles = triangles ?? new TriangleSet();
             }
-            else
+            else if (command.Result is TessellateExtrusionCommandResult extrusionResult)
             {
-                ((TessellateExtrusionCommandResult)command.Result).Triangles = triangles ?? new TriangleSet();
+                extrusionResult.Triangles = triangles ?? new TriangleSet();
             }
         }
 
