@@ -51,6 +51,15 @@ namespace Civil3DConnect.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to added.
+        /// </summary>
+        public static string AddObj {
+            get {
+                return ResourceManager.GetString("AddObj", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         public static System.Drawing.Bitmap AutoCADTaskProcess {
@@ -341,6 +350,15 @@ namespace Civil3DConnect.Properties {
         public static string NoTemplate {
             get {
                 return ResourceManager.GetString("NoTemplate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to objects.
+        /// </summary>
+        public static string Objects {
+            get {
+                return ResourceManager.GetString("Objects", resourceCulture);
             }
         }
         
@@ -656,6 +674,33 @@ namespace Civil3DConnect.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to International feet.
+        /// </summary>
+        public static string UnitInterFeet {
+            get {
+                return ResourceManager.GetString("UnitInterFeet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metric (meters).
+        /// </summary>
+        public static string UnitMetric {
+            get {
+                return ResourceManager.GetString("UnitMetric", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to US survey feet.
+        /// </summary>
+        public static string UnitSurveyFeet {
+            get {
+                return ResourceManager.GetString("UnitSurveyFeet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Unknown error..
         /// </summary>
         public static string UnknownError {
@@ -674,11 +719,29 @@ namespace Civil3DConnect.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Update Task .
+        /// </summary>
+        public static string Update_Task {
+            get {
+                return ResourceManager.GetString("Update_Task", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Update Task ...
         /// </summary>
         public static string Update_Task_From_DCM {
             get {
                 return ResourceManager.GetString("Update_Task_From_DCM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updated from Civil 3D.
+        /// </summary>
+        public static string UpdateFromCivil {
+            get {
+                return ResourceManager.GetString("UpdateFromCivil", resourceCulture);
             }
         }
         
