@@ -121,6 +121,18 @@ namespace Cyvovo.Novapoint.Service.Tests
                 HorizontalSegments = { Horizontal() }, VerticalElements = new List<VerticalAlignmentElement> { new VerticalAlignmentElement() }, ComputedCurve = Line()
             },
             new NDAPI_Conic { Eccentricity = 0.5, SemiLatusRectum = 2, Center = new NDAPI_Point(1, 1, 1), IsClosed = true, EndPoint = new NDAPI_Point(2, 2), Length = 7 },
+            new NDAPI_Circle(1, 2, 0.5),
+            new NDAPI_LineString { IsClosed = true, Points = { new NDAPI_Point(0, 0, 1), new NDAPI_Point(3, 4, 1) } },
+            With(new NDAPI_BoundedSolid(), s => { s.AddBoundary(Face()); s.AddBoundary(Tin()); }),
+            With(new NDAPI_MultiGeometry(), m => { m.AddGeometry(new NDAPI_Point(1, 2, 3)); m.AddGeometry(With(new NDAPI_MultiGeometry(), n => n.AddGeometry(Solid()))); }),
+            With(new NDAPI_MultiCurve(), m => { m.AddGeometry(Line()); m.AddGeometry(new NDAPI_Circle(0, 0, 2)); }),
+            With(new NDAPI_MultiSurface(), m => m.AddGeometry(Face())),
         }.Select(g => new object[] { g });
+
+        private static T With<T>(T geometry, Action<T> fill)
+        {
+            fill(geometry);
+            return geometry;
+        }
     }
 }
