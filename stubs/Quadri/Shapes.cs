@@ -16,7 +16,7 @@ internal static class Shapes
 
     /// <summary>
     /// The triangles of the outer ring less the inner rings, wound as the outer ring; null when a
-    /// ring is not a polyline of three points or more, or the rings cannot be triangulated.
+    /// ring is not a curve of three points or more, or the rings cannot be triangulated.
     /// </summary>
     public static TriangleSet Triangulate(NDAPI_BoundedSurface surface)
     {
@@ -48,7 +48,8 @@ internal static class Shapes
     public static TriangleSet Tessellate(NDAPI_ExtrusionSolid extrusion, bool fillEnds, double chordHeight)
     {
         double h = chordHeight > 0 ? chordHeight : DefaultChordHeight;
-        List<Vec> path = extrusion?.ExtrusionCurve is NDAPI_Polyline curve ? Distinct(Points(curve, h, curve.IsClosed), false) : null;
+        List<Vec> path = extrusion?.ExtrusionCurve == null ? null : Points(extrusion.ExtrusionCurve, h, extrusion.ExtrusionCurve.IsClosed);
+        path = path == null ? null : Distinct(path, false);
         if (path == null || path.Count < 2)
         {
             return null;
@@ -116,6 +117,10 @@ internal static class Shapes
                 return new[] { new Vec(point.X, point.Y, point.Z) };
             case NDAPI_Polyline polyline:
                 return polyline.Vertices.Select(v => new Vec(v.X, v.Y, v.Z));
+            case NDAPI_LineString lineString:
+                return lineString.Points.SelectMany(Vertices);
+            case NDAPI_Circle circle:
+                return Vertices(circle.Center);
             case NDAPI_BoundedSurface surface:
                 return Vertices(surface.OuterRing);
             case NDAPI_TinSurface tin:
@@ -273,12 +278,34 @@ internal static class Shapes
     }
 
     /// <summary>
-    /// The ring's points: a polyline's vertices with its arcs divided, without repeats.
+    /// The ring's points, without repeats; null when it has fewer than three.
     /// </summary>
     private static List<Vec> Ring(NDAPI_Curve curve, double chordHeight)
     {
-        List<Vec> ring = curve is NDAPI_Polyline polyline ? Distinct(Points(polyline, chordHeight, true), true) : null;
+        List<Vec> ring = Points(curve, chordHeight, true);
+        ring = ring == null ? null : Distinct(ring, true);
         return ring != null && ring.Count >= 3 ? ring : null;
+    }
+
+    /// <summary>
+    /// The points of a polyline (its arcs divided), a line string or a circle; null for other
+    /// curves.
+    /// </summary>
+    private static List<Vec> Points(NDAPI_Curve curve, double chordHeight, bool closed)
+    {
+        switch (curve)
+        {
+            case NDAPI_Polyline polyline:
+                return Points(polyline, chordHeight, closed);
+            case NDAPI_LineString lineString:
+                return lineString.Points.Select(p => new Vec(p.X, p.Y, p.HasUndifinedZ ? 0 : p.Z)).ToList();
+            case NDAPI_Circle circle when circle.Center != null && circle.Radius > 0:
+                Vec center = new Vec(circle.Center.X, circle.Center.Y, circle.Center.HasUndifinedZ ? 0 : circle.Center.Z);
+                int count = Math.Max(3, Segments(2 * Math.PI, circle.Radius, chordHeight));
+                return Enumerable.Range(0, count).Select(k => center + new Vec(Math.Cos(2 * Math.PI * k / count), Math.Sin(2 * Math.PI * k / count), 0) * circle.Radius).ToList();
+            default:
+                return null;
+        }
     }
 
     private static List<Vec> Points(NDAPI_Polyline polyline, double chordHeight, bool closed)
@@ -313,8 +340,7 @@ internal static class Shapes
         }
         double angle = 4 * Math.Atan(bulge);
         double radius = Math.Abs(length / (2 * Math.Sin(angle / 2)));
-        double step = chordHeight < radius ? 2 * Math.Acos(1 - chordHeight / radius) : Math.PI / 2;
-        int count = Math.Min(256, Math.Max(1, (int)Math.Ceiling(Math.Abs(angle) / step)));
+        int count = Segments(angle, radius, chordHeight);
         Vec center = new Vec((start.X + end.X) / 2, (start.Y + end.Y) / 2, 0) + new Vec(-chord.Y, chord.X, 0) * (0.5 / Math.Tan(angle / 2));
         double first = Math.Atan2(start.Y - center.Y, start.X - center.X);
         for (int k = 1; k < count; k++)
@@ -322,6 +348,16 @@ internal static class Shapes
             double a = first + angle * k / count;
             yield return new Vec(center.X + radius * Math.Cos(a), center.Y + radius * Math.Sin(a), start.Z + (end.Z - start.Z) * k / count);
         }
+    }
+
+    /// <summary>
+    /// How many chords an arc of that angle and radius takes so none strays more than the chord
+    /// height from it.
+    /// </summary>
+    private static int Segments(double angle, double radius, double chordHeight)
+    {
+        double step = chordHeight < radius ? 2 * Math.Acos(1 - chordHeight / radius) : Math.PI / 2;
+        return Math.Min(256, Math.Max(1, (int)Math.Ceiling(Math.Abs(angle) / step)));
     }
 
     private static List<Vec> Distinct(List<Vec> points, bool ring)

@@ -262,6 +262,7 @@ namespace Novapoint.Service.TaskConnector.Tests
       // Four walls of 10 by 2 and two ends of 2 by 2.
       Assert.Equal(88.0, Area(GeometryHelper.Tesselate(extrusion, true, 0.01)));
       Assert.Equal(80.0, Area(GeometryHelper.Tesselate(extrusion, false, 0.01)));
+      Assert.InRange(Area(GeometryHelper.Triangulate(new NDAPI_BoundedSurface { OuterRing = new NDAPI_Circle(5, 5, 1) })), 3.1, Math.PI);
       Assert.Null(GeometryHelper.Triangulate(new NDAPI_BoundedSurface()));
     }
 
