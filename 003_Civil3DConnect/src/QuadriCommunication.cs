@@ -26,6 +26,7 @@ using Cyvovo.Novapoint.Service.LocationQuery;
 using Cyvovo.Novapoint.Service.TaskTemplate;
 using Task = Novapoint.Service.TaskConnector.Task;
 using Transaction = Autodesk.AutoCAD.DatabaseServices.Transaction;
+using Exception = System.Exception;
 
 /// <summary>
 /// Talks to the project model through TaskConnectionManager: registers the Civil 3D task template,

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using Autodesk.Civil.DatabaseServices;
-using Novapoint.Service.TaskConnector.Interfaces.Alignment;
 
 namespace Civil3DConnect.Proxies
 {

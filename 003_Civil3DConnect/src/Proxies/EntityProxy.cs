@@ -8,6 +8,7 @@ using Color = System.Drawing.Color;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using Structure = Autodesk.Civil.DatabaseServices.Structure;
 using Surface = Autodesk.AutoCAD.DatabaseServices.Surface;
+using Region = Autodesk.AutoCAD.DatabaseServices.Region;
 
 namespace Civil3DConnect.Proxies
 {
@@ -91,7 +92,7 @@ namespace Civil3DConnect.Proxies
         /// </summary>
         public virtual Color GetColor(ITransactionProxy ts)
         {
-            return AcadColorToWindownColor(this.BackingEntity.Color, this.BackingEntity.LayerId, ObjectId.Null, (Transaction)ts.ImplementedTransation);
+            return AcadColorToWindownColor(this.BackingEntity.Color, this.BackingEntity.LayerId, Autodesk.AutoCAD.DatabaseServices.ObjectId.Null, (Transaction)ts.ImplementedTransation);
         }
 
         /// <summary>

@@ -135,6 +135,7 @@ public abstract class Entity : DBObject
     protected internal virtual IEnumerable<Point3d> GetPoints() => BrepFaces.SelectMany(f => f);
     public virtual void TransformBy(Matrix3d transform)
     {
+        if (BrepFaces.Count > 0 && !transform.IsUniscaled()) throw new Exception("eCannotScaleNonUniformly");
         foreach (var face in BrepFaces)
             for (int i = 0; i < face.Length; i++) face[i] = face[i].TransformBy(transform);
     }

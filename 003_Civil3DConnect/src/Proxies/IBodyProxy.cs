@@ -1,0 +1,6 @@
+namespace Civil3DConnect.Proxies
+{
+    public interface IBodyProxy : IEntityProxy
+    {
+    }
+}
