@@ -155,7 +155,6 @@ public class TransactionManager : RXObject
     internal TransactionManager(Database database) { Database = database; }
     internal Database Database { get; }
     public Transaction TopTransaction => stack.Count == 0 ? null : stack[stack.Count - 1];
-    public int NumberOfActiveTransactions => stack.Count;
     public Transaction StartTransaction()
     {
         var t = new Transaction(this);

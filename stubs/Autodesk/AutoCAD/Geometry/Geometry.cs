@@ -13,7 +13,6 @@ public struct Point2d : IEquatable<Point2d>
     public static Point2d Origin => new(0, 0);
     public double GetDistanceTo(Point2d p) => Math.Sqrt((p.X - X) * (p.X - X) + (p.Y - Y) * (p.Y - Y));
     public Point2d ScaleBy(double factor, Point2d basePoint) => new(basePoint.X + (X - basePoint.X) * factor, basePoint.Y + (Y - basePoint.Y) * factor);
-    public bool IsEqualTo(Point2d p) => GetDistanceTo(p) <= Tolerance.EqualPoint;
     public bool Equals(Point2d p) => X == p.X && Y == p.Y;
     public override bool Equals(object obj) => obj is Point2d p && Equals(p);
     public override int GetHashCode() => X.GetHashCode() * 31 ^ Y.GetHashCode();
@@ -54,14 +53,11 @@ public struct Vector3d : IEquatable<Vector3d>
     public double X { get; }
     public double Y { get; }
     public double Z { get; }
-    public static Vector3d XAxis => new(1, 0, 0);
-    public static Vector3d YAxis => new(0, 1, 0);
     public static Vector3d ZAxis => new(0, 0, 1);
     public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
     public Vector3d GetNormal() => this / Length;
     public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
     public Vector3d CrossProduct(Vector3d v) => new(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
-    public Vector3d TransformBy(Matrix3d m) => m.Apply(Point3d.Origin + this) - m.Apply(Point3d.Origin);
     public static Vector3d operator +(Vector3d a, Vector3d b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Vector3d operator -(Vector3d a, Vector3d b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Vector3d operator -(Vector3d a) => new(-a.X, -a.Y, -a.Z);
@@ -187,10 +183,8 @@ public class CircularArc3d : Curve3d
         if (n.Length <= Tolerance.EqualPoint) throw new Runtime.Exception("eDegenerateGeometry");
         var toCenter = (b.CrossProduct(n) * a.DotProduct(a) + n.CrossProduct(a) * b.DotProduct(b)) / (2 * n.DotProduct(n));
         Center = startPoint + toCenter;
-        Normal = n.GetNormal();
-        Radius = toCenter.Length;
         var x = (startPoint - Center).GetNormal();
-        var y = Normal.CrossProduct(x);
+        var y = n.GetNormal().CrossProduct(x);
         var e = endPoint - Center;
         var end = Math.Atan2(e.DotProduct(y), e.DotProduct(x));
         EndAngle = end < 0 ? end + 2 * Math.PI : end;
@@ -198,8 +192,6 @@ public class CircularArc3d : Curve3d
     public override Point3d StartPoint { get; }
     public override Point3d EndPoint { get; }
     public Point3d Center { get; }
-    public Vector3d Normal { get; }
-    public double Radius { get; }
     public double StartAngle => 0;
     public double EndAngle { get; }
 }
@@ -213,7 +205,6 @@ public class LineSegment3d : LinearEntity3d
     public LineSegment3d(Point3d startPoint, Point3d endPoint) { StartPoint = startPoint; EndPoint = endPoint; }
     public override Point3d StartPoint { get; }
     public override Point3d EndPoint { get; }
-    public double Length => StartPoint.DistanceTo(EndPoint);
 }
 
 public struct Rectangle3d
