@@ -13,6 +13,7 @@ public struct Point2d : IEquatable<Point2d>
     public static Point2d Origin => new(0, 0);
     public double GetDistanceTo(Point2d p) => Math.Sqrt((p.X - X) * (p.X - X) + (p.Y - Y) * (p.Y - Y));
     public Point2d ScaleBy(double factor, Point2d basePoint) => new(basePoint.X + (X - basePoint.X) * factor, basePoint.Y + (Y - basePoint.Y) * factor);
+    public bool IsEqualTo(Point2d p) => GetDistanceTo(p) <= Tolerance.EqualPoint;
     public bool Equals(Point2d p) => X == p.X && Y == p.Y;
     public override bool Equals(object obj) => obj is Point2d p && Equals(p);
     public override int GetHashCode() => X.GetHashCode() * 31 ^ Y.GetHashCode();
