@@ -24,6 +24,7 @@ using Cyvovo.Novapoint.NDAPI;
 
 using Point3d = Autodesk.AutoCAD.Geometry.Point3d;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 
 #endregion
 

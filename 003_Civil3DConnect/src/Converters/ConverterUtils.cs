@@ -13,6 +13,8 @@ using Brimeto.Quadri.ConnectorCommon;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Cyvovo.Novapoint.Service.Geometry;
+using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 
 namespace Civil3DConnect.Converters;
 
