@@ -48,6 +48,7 @@ public sealed class Database : DisposableWrapper
 
     internal DBObject Lookup(ObjectId id) => id.Database == this ? Lookup(id.Handle.Value) : null;
     DBObject Lookup(long handle) => objects.TryGetValue(handle, out var obj) ? obj : null;
+    internal IEnumerable<DBObject> Objects => objects.Values;
 
     // Makes the object (and what it owns) resident, giving it the next handle.
     internal ObjectId Add(DBObject obj, ObjectId ownerId)
