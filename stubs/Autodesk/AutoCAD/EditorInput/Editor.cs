@@ -49,6 +49,11 @@ public sealed class SelectionFilter
     internal TypedValue[] Value { get; }
 }
 
+public sealed class EditorUserInteraction : IDisposable
+{
+    public void Dispose() { }
+}
+
 public sealed class Editor
 {
     readonly Document document;
@@ -57,8 +62,19 @@ public sealed class Editor
     // Messages are for display only.
     public void WriteMessage(string message, params object[] parameter) { }
 
-    // No one picks objects here: the prompt is cancelled.
-    public PromptSelectionResult GetSelection() => new(PromptStatus.Cancel, null);
+    // A dialog steps aside while the user works in the drawing (display only).
+    public EditorUserInteraction StartUserInteraction(System.Windows.Forms.Control modalForm) => new();
+
+    // No one picks objects here: the prompt takes the objects selected beforehand (the implied
+    // selection, used once) and is cancelled when there are none.
+    List<ObjectId> implied = new();
+    public void SetImpliedSelection(ObjectId[] selectedObjects) => implied = selectedObjects.ToList();
+    public PromptSelectionResult GetSelection()
+    {
+        var ids = implied;
+        implied = new();
+        return ids.Count == 0 ? new(PromptStatus.Cancel, null) : new(PromptStatus.OK, new SelectionSet(ids));
+    }
 
     // The entities of model space that are not erased and match every filter entry: DXF code 0
     // against the DXF name of their class, 8 against their layer, each a comma list of names
