@@ -227,7 +227,7 @@ namespace Civil3DConnect
                 return 0;
         }
 
-        private static double GetBulge(Point3d ptStart, Point3d ptMid, Point3d ptEnd)
+        internal static double GetBulge(Point3d ptStart, Point3d ptMid, Point3d ptEnd)
         {
             CircularArc3d arc = new CircularArc3d(ptStart, ptMid, ptEnd);
             Point3d center = arc.Center;

@@ -436,7 +436,7 @@ namespace Civil3DConnect
                     }
                     if (m_imperialToMetricConversion == ImperialToMetricConversionType.ConvertAsInternationalSurvey)
                     {
-                        this.m_DrawingUnit = UnitsValue.SurveyFeet;
+                        this.m_DrawingUnit = UnitsValue.USSurveyFeet;
                     }
                     break;
                 case 31:

@@ -90,7 +90,7 @@ namespace Civil3DConnect
             // Registered a second time with the same lifetime; Autofac resolves the last one,
             // which is the same type.
             builder.RegisterType<PipeNetworkProvider>().As<IPipeNetworkProvider>().InstancePerLifetimeScope();
-            builder.RegisterType<MeshCreator>().As<IMeshCreator>().InstancePerLifetimeScope();
+            builder.RegisterType<Entities.MeshCreator>().As<IMeshCreator>().InstancePerLifetimeScope();
 
             //register utility classes
             builder.RegisterType<PayAttributeResolver>().As<IPayAttributeResolver>().InstancePerLifetimeScope();
@@ -100,7 +100,7 @@ namespace Civil3DConnect
             builder.RegisterType<TypeClassifier>().As<ITypeClassifier>().InstancePerLifetimeScope();
             builder.RegisterType<Civil3dEntitiesManager>().As<ICivil3dEntitiesManager>().InstancePerLifetimeScope();
             builder.RegisterType<EntityCollector>().As<IEntityCollector>().InstancePerLifetimeScope();
-            builder.RegisterType<C3DReader>().As<IC3DReader>().InstancePerLifetimeScope();
+            builder.RegisterType<Entities.C3DReader>().As<IC3DReader>().InstancePerLifetimeScope();
             // Almost everything is per lifetime scope, so services resolved from one scope share
             // their instances.
             builder.RegisterType<QuadriCommunication>().As<IQuadriCommunication>().InstancePerLifetimeScope();

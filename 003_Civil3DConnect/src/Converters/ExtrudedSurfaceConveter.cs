@@ -64,7 +64,7 @@ namespace Civil3DConnect.Converters
 
 			NDAPI_TinSurface ResultMesh = null;
 
-			var creator = new MeshCreator();
+			var creator = new Entities.MeshCreator();
 			// The "as" cast yields null for any other entity type, and that null goes straight to
 			// MeshFromExtrudedSurface.
 			ResultMesh = creator.MeshFromExtrudedSurface(c3dObjectProxy.BackingEntity as ExtrudedSurface);

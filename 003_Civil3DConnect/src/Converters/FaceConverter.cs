@@ -57,7 +57,7 @@ namespace Civil3DConnect.Converters
 			{
 				NDAPI_TinSurface ResultMesh = null;
 
-				MeshCreator  mc = new MeshCreator();
+				var mc = new Entities.MeshCreator();
 				// A non-Face backing entity casts to null, and that null is what MeshFromFace
 				// receives.
 				ResultMesh = mc.MeshFromFace(c3dObjectProxy.BackingEntity as Face);

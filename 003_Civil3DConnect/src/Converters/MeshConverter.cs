@@ -56,7 +56,7 @@ namespace Civil3DConnect.Converters
 
 			NDAPI_TinSurface ResultMesh = null;
 
-			var creator = new MeshCreator();
+			var creator = new Entities.MeshCreator();
 			// Only SubDMesh entities produce a mesh here; any other type is passed on as null.
 			ResultMesh = creator.MeshFromSubDMesh(c3dObjectProxy.BackingEntity as SubDMesh);
 			if (ResultMesh == null)

@@ -68,7 +68,7 @@ namespace Civil3DConnect.Converters
             var mdt = ((TransactionProxy)ts).BackingTransaction;
             NDAPI_TinSurface tinSurface = null;
 
-            var meshCreator = new MeshCreator();
+            var meshCreator = new Entities.MeshCreator();
             tinSurface = meshCreator.MeshFromPolyFace(entityProxy.BackingEntity as PolyFaceMesh, mdt);
             if (tinSurface == null)
             {

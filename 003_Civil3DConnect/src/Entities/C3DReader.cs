@@ -207,7 +207,7 @@ namespace Civil3DConnect.Entities
 				var dBulge = 0.0;
 				if (pipe != PipeSubEntityType.Straight)
 				{
-					dBulge = GetBulge(s, m, e);
+					dBulge = Civil3DConnect.C3DReader.GetBulge(s, m, e);
 				}
 				extrusionCurve.AppendVertex(s.X, s.Y, s.Z, dBulge);
 

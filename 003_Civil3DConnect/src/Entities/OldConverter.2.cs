@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
-using ConnectorCommon;
+using Civil3DConnect.Proxies;
 using Cyvovo.Novapoint.Service.Geometry;
 using Exception = System.Exception;
 using Path = System.IO.Path;
@@ -18,8 +18,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Civil3DConnect.Entities;
 
-[ExcludeFromCodeCoverage]
-internal class OldConverter
+internal partial class OldConverter
 {
     #region Surfaces
 

@@ -72,7 +72,7 @@ namespace Civil3DConnect.Utilities
                         var text = _fileProxy.ReadAllText(filePath);
                         var config = new CsvConfiguration(CultureInfo.InvariantCulture);
                         using TextReader tr = new StringReader(text);
-                        using CsvReader csv = new CsvReader(tr, config, false);
+                        using CsvReader csv = new CsvReader(tr, config);
                         while (csv.Read())
                         {
                             // Every row needs at least three columns; a short row throws, and the
