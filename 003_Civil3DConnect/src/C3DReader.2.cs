@@ -20,7 +20,6 @@ using System.Runtime.InteropServices.ComTypes;
 using Cyvovo.Novapoint.Service.Domain;
 using Autodesk.AutoCAD.Runtime;
 
-using QARALauncher;
 
 namespace Civil3DConnect
 {

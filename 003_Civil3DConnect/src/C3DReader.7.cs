@@ -18,7 +18,6 @@ using Cyvovo.Novapoint.NDAPI;
 using Cyvovo.Novapoint.NDAPI.Common;
 using Cyvovo.Novapoint.Service.Geometry;
 using System.Drawing;
-using ThreeDSolidToPolyfaceConverter;
 using Autodesk.AutoCAD.Colors;
 
 namespace Civil3DConnect

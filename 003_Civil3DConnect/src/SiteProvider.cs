@@ -13,8 +13,6 @@ using Land = Autodesk.AECC.Interop.Land;
 
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using Civil3DConnect.Proxies;
-using ConnectorCommon;
-using ConnectorCommon.Hosting;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Civil3DConnect

@@ -1,7 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Civil3DConnect.Entities;
-using Civil3DConnect.Extension;
-using Civil3DConnect.Extension.Service.TaskConnector;
 using Civil3DConnect.Proxies;
 using Novapoint.Service;
 using Novapoint.Service.TaskConnector;

@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices.Styles;
 using Autodesk.Civil.DatabaseServices;
 using Civil3DConnect.Entities;
-using Civil3DConnect.Extensions;
 using Civil3DConnect.Proxies;
 using Novapoint.Service.TaskConnector;
 using System;

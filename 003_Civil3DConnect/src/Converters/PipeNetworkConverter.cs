@@ -6,9 +6,7 @@ using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Novapoint.Service.TaskConnector;
 using Civil3DConnect.Entities;
 using Civil3DConnect.Proxies;
-using Novapoint.Service.TaskConnector.AECAttributes;
 using Entity = Autodesk.Civil.DatabaseServices.Entity;
-using Brimeto.Novapoint.Service.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil;
 

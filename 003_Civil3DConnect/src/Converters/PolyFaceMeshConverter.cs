@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Novapoint.Service.TaskConnector;
-using Novapoint.Service.TaskConnector.AECAttributes;
 using Civil3DConnect.Entities;
-using Brimeto.Novapoint.Service.Geometry;
 using Civil3DConnect.Proxies;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Autodesk.AutoCAD.DatabaseServices;
 using PolyFaceMesh = Autodesk.AutoCAD.DatabaseServices.PolyFaceMesh;
-using Brimeto.Novapoint.Service.TaskConnector.Common.Table;
 using Cyvovo.Novapoint.Service.Geometry;
 
 

@@ -3,9 +3,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Novapoint.Service.TaskConnector;
-using Novapoint.Service.TaskConnector.AECAttributes;
 using Civil3DConnect.Entities;
-using Brimeto.Novapoint.Service.Geometry;
 using Cyvovo.Novapoint.Service.Geometry;
 using Civil3DConnect.Proxies;
 

@@ -19,20 +19,13 @@ using System;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using System.Diagnostics.CodeAnalysis;
-using Brimeto.Quadri.ConnectorCommon.Utils;
 
 
 
-using ProxyExtension = Civil3DConnect.Proxies.Extensions;
 using Color = Autodesk.AutoCAD.Colors.Color;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
-using ProxyLine = Civil3DConnect.Entities.Line;
-using ProxyPoint = Civil3DConnect.Entities.Point;
-using ProxyAlignment = Civil3DConnect.Entities.Alignment;
-using Brimeto.Quadri.ConnectorCommon.Config;
 using Feature = Novapoint.Service.TaskConnector.Feature;
 using Pipe = Autodesk.Civil.DatabaseServices.Pipe;
-using Civil3DConnect.Entities.Utils;
 
 
 namespace Civil3DConnect.Converters

@@ -13,7 +13,6 @@ using Autodesk.Civil.DatabaseServices.Styles;
 using Civil3DConnect.Entities;
 using Civil3DConnect.Proxies;
 
-using ConnectorCommon;
 
 using Novapoint.Service;
 using Novapoint.Service.TaskConnector;

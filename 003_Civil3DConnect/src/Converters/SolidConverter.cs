@@ -9,8 +9,6 @@ using Autodesk.Civil.ApplicationServices;
 using Civil3DConnect.Entities;
 using Civil3DConnect.Proxies;
 using Novapoint.Service.TaskConnector;
-using Brimeto.Quadri.ConnectorCommon.Entities;
-using Brimeto.Quadri.ConnectorCommon.Export;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Cyvovo.Novapoint.Service.Geometry;

@@ -4,7 +4,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.DatabaseServices;
 using Civil3DConnect.Entities;
 using Novapoint.Service.TaskConnector;
-using Brimeto.Quadri.ConnectorCommon.Entities;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Cyvovo.Novapoint.Service.Geometry;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Civil3DConnect.Resources.Lang;
 using Brimeto.Quadri.ConnectorCommon.UI.Utilities;
 
 namespace Civil3DConnect.UI
