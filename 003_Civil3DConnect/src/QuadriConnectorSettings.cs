@@ -24,6 +24,10 @@ public class QuadriConnectorSettings : ICloneable
     /// </summary>
     public LifeCycleState State { get; set; }
 
+    public bool IsFeaturePhaseProposed { get => State == LifeCycleState.Proposed; set { if (value) State = LifeCycleState.Proposed; } }
+
+    public bool IsFeaturePhaseExisting { get => State == LifeCycleState.Existing; set { if (value) State = LifeCycleState.Existing; } }
+
     public bool RemoveDataShortcutObjects  { get; set; }
     public object Clone()
     {
