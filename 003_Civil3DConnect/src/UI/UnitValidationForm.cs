@@ -40,16 +40,16 @@ namespace Civil3DConnect.UI
         }
         private string GetUnitText(UnitSystemQuadri quadriUnit)
         {
-            if(UnitSystem.Metric == quadriUnit.UnitSystem)
+            if(UnitSystem.SI == quadriUnit.UnitSystem)
             {
                 return Properties.Resources.UnitMetric;
-            } else if (UnitSystem.USCustomary == quadriUnit.UnitSystem &&
-                FootType.International == quadriUnit.FootType)
+            } else if (UnitSystem.US == quadriUnit.UnitSystem &&
+                FootType.InternationalFoot == quadriUnit.FootType)
             {
                 return Properties.Resources.UnitInterFeet;
             }
-            else if (UnitSystem.USCustomary == quadriUnit.UnitSystem &&
-                FootType.USSurvey == quadriUnit.FootType)
+            else if (UnitSystem.US == quadriUnit.UnitSystem &&
+                FootType.USSurveyFoot == quadriUnit.FootType)
             {
                 return Properties.Resources.UnitSurveyFeet;
             }
