@@ -67,7 +67,17 @@ namespace Civil3DConnect
         [Name("Mesh")]
         Mesh,
         [Name("Multi View BlockReference")]
-        MultiViewBlockReference
+        MultiViewBlockReference,
+        [Name("Alignment Arcs")]
+        AlignmentArc,
+        [Name("Alignment Line Segments")]
+        AlignmentLineSegment,
+        [Name("Alignment Spirals")]
+        AlignmentSpiral,
+        [Name("Profile Tangents")]
+        ProfileTangent,
+        [Name("Profile Parabolic Arcs")]
+        ProfileParabolicArc
     }
 }
 
