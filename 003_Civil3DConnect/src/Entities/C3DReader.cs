@@ -205,7 +205,7 @@ namespace Civil3DConnect.Entities
 				var m = basePipe.GetPointAtParam(i + 0.5).ScaleBy(scale, Point3d.Origin);
 				var e = basePipe.GetPointAtParam(i + 1).ScaleBy(scale, Point3d.Origin);
 				var dBulge = 0.0;
-				if (pipe != PipeSubEntityType.Straight)
+				if (pipe != Proxies.PipeSubEntityType.Straight)
 				{
 					dBulge = Civil3DConnect.C3DReader.GetBulge(s, m, e);
 				}

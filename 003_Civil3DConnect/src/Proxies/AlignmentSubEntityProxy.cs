@@ -31,7 +31,7 @@ namespace Civil3DConnect.Proxies
 
 		public double EndStation => BackingAlignmentSubEntity.EndStation;
 
-		public AlignmentSubEntityTypeProxy SubEntityType => BackingAlignmentSubEntity.SubEntityType;
+		public AlignmentSubEntityTypeProxy SubEntityType => (AlignmentSubEntityTypeProxy)BackingAlignmentSubEntity.SubEntityType;
 
 		/// <summary>
 		/// Shares the same backing subentity, which lets subclasses retype an existing wrapper.

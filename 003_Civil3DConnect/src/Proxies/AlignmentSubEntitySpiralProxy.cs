@@ -14,7 +14,7 @@ namespace Civil3DConnect.Proxies
 
 		public double RadiusOut => BackingAlignmentSubSpiralEntity.RadiusOut;
 
-		public SpiralDirectionTypeProxy Direction => BackingAlignmentSubSpiralEntity.Direction;
+		public SpiralDirectionTypeProxy Direction => (SpiralDirectionTypeProxy)BackingAlignmentSubSpiralEntity.Direction;
 
 		/// <summary>
 		/// Casts, so a non-spiral throws InvalidCastException at construction.

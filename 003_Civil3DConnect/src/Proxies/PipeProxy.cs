@@ -24,7 +24,7 @@ internal class PipeProxy : EntityProxy, IPipeProxy
     public double StartOffset => BackingPipe.StartOffset;
     public double EndOffset => BackingPipe.EndOffset;
     public string StyleName => BackingPipe.StyleName;
-    public PipeSubEntityType SubEntityType => BackingPipe.SubEntityType;
+    public PipeSubEntityType SubEntityType => (PipeSubEntityType)BackingPipe.SubEntityType;
 
     /// <summary>
     /// The colour comes from the pipe style's display model so it matches what the drawing shows.

@@ -23,7 +23,7 @@ namespace Civil3DConnect.Utilities
             // The root comes from the current document's database, which must be the database the
             // passed transaction belongs to.
             ObjectId surfaceRoot = FolderUtil.GetNonAlignmentRootFolder(
-                Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Surface)), curDb);
+                Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Surface)), curDb);
 
             // look for an existing Surface folder with that leaf name
             ObjectId existing = FindFolderByName(
