@@ -95,7 +95,7 @@ namespace Civil3DConnect
             //register utility classes
             builder.RegisterType<PayAttributeResolver>().As<IPayAttributeResolver>().InstancePerLifetimeScope();
             builder.RegisterType<TakeOffUtility>().As<ITakeOffUtility>().InstancePerLifetimeScope();
-            builder.RegisterType<CivilDocumentProxy>().As<ICivilDocumentProxy>().InstancePerLifetimeScope();
+            builder.Register(c => c.Resolve<IApplicationProxy>().CivilDocument).As<ICivilDocumentProxy>().InstancePerLifetimeScope();
             builder.RegisterType<Civil3DObjectFactory>().As<ICivil3DObjectFactory>().InstancePerLifetimeScope();
             builder.RegisterType<TypeClassifier>().As<ITypeClassifier>().InstancePerLifetimeScope();
             builder.RegisterType<Civil3dEntitiesManager>().As<ICivil3dEntitiesManager>().InstancePerLifetimeScope();

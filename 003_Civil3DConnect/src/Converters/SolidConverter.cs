@@ -70,11 +70,11 @@ namespace Civil3DConnect.Converters
             {
                 // Cached handles with a null ObjectId have no drawing object left to erase, so
                 // they are skipped.
-                if (handle.BackingId == ObjectId.Null)
+                if (((ObjectIdProxy)handle).BackingId == ObjectId.Null)
                 {
                     continue;
                 }
-                var proxy = transaction.GetObject(handle.BackingId, OpenMode.ForWrite) as Entity;
+                var proxy = transaction.GetObject(((ObjectIdProxy)handle).BackingId, OpenMode.ForWrite) as Entity;
                 proxy?.Erase();
             }
 
