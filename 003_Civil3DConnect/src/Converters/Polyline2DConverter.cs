@@ -30,6 +30,10 @@ namespace Civil3DConnect.Converters
 
         public override string DisplayTag => TAG;
 
+        public override void ConvertToC3D(ITransactionProxy ts, Feature feature, IDocumentProxy doc, double scale, string taskGuid)
+        {
+        }
+
         public override List<Feature> ConvertToQuadri(ITransactionProxy ts, IDBObjectProxy c3dObject, double scale,
             IQuadriSession session, IQuadriTask task)
         {
