@@ -30,12 +30,10 @@ public sealed class Color
             if (Distance(palette[i], color) < Distance(palette[best], color)) best = i;
         return new Color(ColorMethod.ByColor, best, System.Drawing.Color.FromArgb(color.R, color.G, color.B));
     }
-    public static Color FromColorIndex(ColorMethod method, short index) => method switch
-    {
-        ColorMethod.ByLayer => new Color(method, 256, palette[7]),
-        ColorMethod.ByBlock => new Color(method, 0, palette[7]),
-        _ => index is >= 1 and <= 255 ? new Color(method, index, palette[index]) : throw new Runtime.Exception("eInvalidInput"),
-    };
+    public static Color FromColorIndex(ColorMethod method, short index) =>
+        method == ColorMethod.ByLayer || index == 256 ? new Color(ColorMethod.ByLayer, 256, palette[7]) :
+        method == ColorMethod.ByBlock || index == 0 ? new Color(ColorMethod.ByBlock, 0, palette[7]) :
+        index is >= 1 and <= 255 ? new Color(method, index, palette[index]) : throw new Runtime.Exception("eInvalidInput");
     public override bool Equals(object obj) => obj is Color c && c.ColorMethod == ColorMethod && c.ColorIndex == ColorIndex && c.rgb.ToArgb() == rgb.ToArgb();
     public override int GetHashCode() => ColorIndex ^ rgb.ToArgb();
     static int Distance(System.Drawing.Color a, System.Drawing.Color b) => (a.R - b.R) * (a.R - b.R) + (a.G - b.G) * (a.G - b.G) + (a.B - b.B) * (a.B - b.B);

@@ -176,8 +176,8 @@ public struct ObjectId : IEquatable<ObjectId>
     public bool IsValid => Database?.Lookup(this) != null;
     public bool IsErased => Database?.Lookup(this)?.IsErased ?? false;
     public RXClass ObjectClass => Database?.Lookup(this) is { } obj ? RXObject.GetClass(obj.GetType()) : null;
-    public DBObject GetObject(OpenMode mode) =>
-        (Database?.TransactionManager.TopTransaction ?? throw new Exception("eNoActiveTransactions")).GetObject(this, mode);
+    public DBObject GetObject(OpenMode mode) => IsNull ? throw new Exception("eNullObjectId") :
+        (Database.TransactionManager.TopTransaction ?? throw new Exception("eNoActiveTransactions")).GetObject(this, mode);
     public bool Equals(ObjectId other) => Database == other.Database && value == other.value;
     public override bool Equals(object obj) => obj is ObjectId id && Equals(id);
     public override int GetHashCode() => value.GetHashCode();

@@ -66,8 +66,12 @@ public sealed class Database : DisposableWrapper
         return obj.ObjectId;
     }
 
-    public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier) =>
-        TryGetObjectId(objHandle, out var id) ? id : throw new Exception("eUnknownHandle");
+    // A handle not in the drawing gives the null id.
+    public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
+    {
+        TryGetObjectId(objHandle, out var id);
+        return id;
+    }
 
     public bool TryGetObjectId(Handle handle, out ObjectId id)
     {
