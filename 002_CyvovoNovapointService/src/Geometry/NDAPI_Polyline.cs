@@ -16,7 +16,11 @@ namespace Cyvovo.Novapoint.Service.Geometry
 
         public List<PolylineVertex> Vertices { get; } = new List<PolylineVertex>();
 
-        public void AppendVertex(double x, double y, double z, double bulge)
+        /// <summary>
+        /// A vertex given by x and y alone has an undefined Z; without a bulge the segment to the
+        /// next vertex is straight.
+        /// </summary>
+        public void AppendVertex(double x, double y, double z = UNDEFINED_COORDINATE, double bulge = 0)
         {
             Vertices.Add(new PolylineVertex(x, y, z, bulge));
         }
