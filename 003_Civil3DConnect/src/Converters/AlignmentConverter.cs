@@ -20,6 +20,7 @@ using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Cyvovo.Novapoint.Service;
 using Cyvovo.Novapoint.Service.Geometry;
 using ServiceFeature = Novapoint.Service.TaskConnector.Feature;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Converters
 {

@@ -16,6 +16,7 @@ using Cyvovo.Novapoint.Service.ExchangeFormat.Core.Base;
 using Cyvovo.Novapoint.Service.Geometry;
 using Cyvovo.Novapoint.Service.NineDimension;
 using Novapoint.Service.TaskConnector;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Converters
 {

@@ -11,6 +11,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using ILogger = Brimeto.Quadri.ConnectorCommon.Logging.ILogger;
 using ObjectId = Autodesk.AutoCAD.DatabaseServices.ObjectId;
 using Profile = Autodesk.Civil.DatabaseServices.Profile;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Converters
 {

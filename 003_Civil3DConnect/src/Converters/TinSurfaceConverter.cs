@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Converters
 {

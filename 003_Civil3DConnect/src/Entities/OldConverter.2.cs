@@ -95,7 +95,7 @@ internal partial class OldConverter
                             var points = new List<Point>();
                             // Border extraction can return several entities; the loop below takes
                             // the first usable polyline.
-                            var dis = tinSurface.ExtractBorder(SurfaceExtractionSettingsType.UseSurfaceBorderFeatureLine);
+                            var dis = tinSurface.ExtractBorder(Autodesk.Civil.SurfaceExtractionSettingsType.UseSurfaceBorderFeatureLine);
 
                             foreach (ObjectId objectId in dis)
                             {

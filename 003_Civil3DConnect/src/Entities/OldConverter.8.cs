@@ -13,6 +13,7 @@ using Novapoint.Service.TaskConnector;
 using Cyvovo.Novapoint.Service;
 using Cyvovo.Novapoint.Service.Geometry;
 using Task = Novapoint.Service.TaskConnector.Task;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Entities
 {

@@ -16,6 +16,7 @@ using Cyvovo.Novapoint.NDAPI;
 using Cyvovo.Novapoint.Service.Geometry;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Entities
 {
