@@ -14,10 +14,8 @@ using Autodesk.Civil.Settings;
 using Cyvovo.Novapoint.NDAPI;
 using Cyvovo.Novapoint.Service;
 using Cyvovo.Novapoint.Service.Geometry;
-using Cyvovo.Novapoint.Service.Geometry.Domain;
 using Autodesk.AutoCAD.Internal;
 using System.Runtime.InteropServices.ComTypes;
-using Cyvovo.Novapoint.Service.Domain;
 using Autodesk.AutoCAD.Runtime;
 
 

@@ -15,7 +15,6 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.SettingsManager;
 
 using Cyvovo.Novapoint.NDAPI;
-using Cyvovo.Novapoint.NDAPI.Common;
 using Cyvovo.Novapoint.Service.Geometry;
 using System.Drawing;
 using Autodesk.AutoCAD.Colors;

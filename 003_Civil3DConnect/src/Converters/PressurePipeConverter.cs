@@ -11,7 +11,6 @@ using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Brimeto.Quadri.ConnectorCommon;
 using Cyvovo.Novapoint.Service.Geometry;
-using Cyvovo.Novapoint.Service.NDAPI;
 using IC3DReader = Civil3DConnect.Entities.IC3DReader;
 using AutoCADApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Civil3DConnect.Entities;

@@ -11,10 +11,7 @@ using System.Linq;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Cyvovo.Novapoint.Service;
-using Cyvovo.Novapoint.Service.Client.Entities;
-using Cyvovo.Novapoint.Service.ExchangeFormat.Core.Base;
 using Cyvovo.Novapoint.Service.Geometry;
-using Cyvovo.Novapoint.Service.NineDimension;
 using Novapoint.Service.TaskConnector;
 using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 

@@ -12,7 +12,6 @@ using Novapoint.Service.TaskConnector;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Cyvovo.Novapoint.Service.Geometry;
-using Cyvovo.Novapoint.Service.TS.Client;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using ILogger = Brimeto.Quadri.ConnectorCommon.Logging.ILogger;

@@ -7,7 +7,6 @@ using Autodesk.Civil.DatabaseServices.Styles;
 using Civil3DConnect.Entities;
 using Civil3DConnect.Properties;
 using Civil3DConnect.Proxies;
-using Novapoint.Service.Connect.GeneralData.Services;
 using Novapoint.Service.TaskConnector;
 using System;
 using System.Collections.Generic;
