@@ -90,7 +90,7 @@ namespace Civil3DConnect.Utilities
 
             // Empty parts are dropped, so "/foo/bar/" and "foo//bar" both give "bar".
             var bits = path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            return bits.Length == 0 ? string.Empty : bits[^1];
+            return bits.Length == 0 ? string.Empty : bits[bits.Length - 1];
         }
     }
 
