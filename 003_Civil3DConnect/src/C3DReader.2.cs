@@ -585,7 +585,7 @@ namespace Civil3DConnect
                                                 NDAPI_BoundedSolid solid = new NDAPI_BoundedSolid();
                                                 solid.AddBoundary(surface);
 
-                                                C3DObjects corridorSolid = new CorridorSolid(acEnt, solid, acEnt.Layer, "CorridorSolid", "");
+                                                CorridorSolid corridorSolid = new CorridorSolid(acEnt, solid, acEnt.Layer, "CorridorSolid", "");
                                                 corridorSolid.c3dHandle = acEnt.Handle;
                                                 corridorSolid.c3dFeatureId = corridorSolid.c3dHandle.Value.ToString();
                                                 corridorSolid.c3dNameSpace = out_taskGUID;
