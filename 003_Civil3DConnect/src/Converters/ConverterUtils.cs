@@ -393,6 +393,24 @@ internal partial class ConverterUtils
 		);
 	}
 
+	public static List<Entity> GetEntitiesWithinMultiViewBlock(
+		Transaction tr,
+		MultiViewBlockReference mvb,
+		Matrix3d parentTransform
+	)
+	{
+		// The view geometry of a multi-view block definition is the block table record of its
+		// name, placed by the reference's own transform.
+		var blockDef = (MultiViewBlockDefinition)tr.GetObject(mvb.BlockDefId, OpenMode.ForRead);
+		var blockTable = (BlockTable)tr.GetObject(mvb.Database.BlockTableId, OpenMode.ForRead);
+		using var btr = (BlockTableRecord)tr.GetObject(blockTable[blockDef.Name], OpenMode.ForRead);
+		return GetEntitiesWithinBlockTableRecord(
+			tr,
+			btr,
+			parentTransform * GetMvBlockWorldTransform(mvb)
+		);
+	}
+
 	private static Dictionary<long, long> GetHiddenObjects(
 		Transaction tr,
 		BlockTableRecord btr

@@ -21,6 +21,7 @@ using System.Diagnostics.CodeAnalysis;
 
 
 
+using ProxyExtension = Civil3DConnect.Proxies.Extensions;
 using Color = Autodesk.AutoCAD.Colors.Color;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using Feature = Novapoint.Service.TaskConnector.Feature;

@@ -29,7 +29,7 @@ namespace Civil3DConnect.Converters
             ValidateSurfaceGeometry(feature.Geometry);
 
             // Built without a task id; the task id is applied afterwards through the external ids.
-            var entities = QuadriSolidBuilder.CreateAutoCADObjects(feature.Geometry, scale, taskGuid: null);
+            var entities = QuadriSolidBuilder.CreateAutoCADObjects(feature.Geometry, scale);
             if (entities.Count == 0)
             {
                 throw new System.InvalidOperationException("The Quadri surface contains no convertible geometry.");

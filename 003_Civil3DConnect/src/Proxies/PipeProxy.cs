@@ -3,6 +3,7 @@ using Autodesk.Aec.DatabaseServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
+using Color = System.Drawing.Color;
 
 namespace Civil3DConnect.Proxies;
 

@@ -27,6 +27,11 @@ internal class PolylineProxy : EntityProxy, IPolylineProxy
         return new Point3dProxy(BackingPolyline.GetPoint3dAt(index));
     }
 
+    public IPoint2dProxy GetPoint2dAt(int index)
+    {
+        return new Point2dProxy(BackingPolyline.GetPoint2dAt(index));
+    }
+
     public double GetBulgeAt(int index)
     {
         // A bulge of 0 means the segment from this vertex is straight.
