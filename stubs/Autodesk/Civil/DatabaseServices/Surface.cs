@@ -93,6 +93,9 @@ public class TinSurface : Surface
 {
     public TinSurface() => BoundariesDefinition = new SurfaceDefinitionBoundaries(this);
 
+    // An empty surface of that name in the drawing's model space.
+    public static ObjectId Create(Database database, string surfaceName) => Store.AddToModelSpace(database, new TinSurface { Name = surfaceName });
+
     public SurfaceDefinitionBoundaries BoundariesDefinition { get; }
     public TinSurfaceVertexCollection Vertices { get; } = new();
     public TinSurfaceTriangleCollection Triangles { get; } = new();
