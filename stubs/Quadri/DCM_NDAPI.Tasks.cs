@@ -287,6 +287,24 @@ public partial class DCM_NDAPI
     }
 
     /// <summary>
+    /// Deletes a task or folder with all it holds, as a user does in Quadri.
+    /// </summary>
+    public int DeleteTask(string taskId)
+    {
+        if (!ModelIsActive)
+        {
+            return NoActiveModel;
+        }
+        StoredTask task = FindTask(taskId);
+        if (task == null)
+        {
+            return TaskNotFound;
+        }
+        (task.Parent?.Children ?? _roots).Remove(task);
+        return Ok;
+    }
+
+    /// <summary>
     /// The calculation basis of a task: its polygons and the features of its input tasks (and of
     /// their sub tasks), if asked only those with a vertex inside a polygon. -6: the task has none.
     /// </summary>
