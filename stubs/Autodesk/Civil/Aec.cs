@@ -48,7 +48,8 @@ namespace Autodesk.Aec.PropertyData.DatabaseServices
     {
         private static readonly ConditionalWeakTable<Database, PropertyData> OfDatabase = new();
         internal static PropertyData Of(Database db) => OfDatabase.GetValue(db, _ => new PropertyData());
-        internal readonly Dictionary<string, ObjectId> SetDefinitions = new(), DataFormats = new();
+        // Dictionary keys compare without case, as in the drawing's named object dictionaries.
+        internal readonly Dictionary<string, ObjectId> SetDefinitions = new(StringComparer.OrdinalIgnoreCase), DataFormats = new(StringComparer.OrdinalIgnoreCase);
         internal readonly Dictionary<ObjectId, ObjectIdCollection> SetsOfObject = new();
     }
 

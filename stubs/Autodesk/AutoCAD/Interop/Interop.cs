@@ -13,9 +13,16 @@ namespace Autodesk.AutoCAD.Interop
         // As COM does, the ProgID names the class: a loaded public class marked [ProgId] with it.
         public object GetInterfaceObject(string progId)
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+            var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
                 .FirstOrDefault(t => t.IsPublic && t.GetCustomAttributes(typeof(ProgIdAttribute), false).Cast<ProgIdAttribute>().Any(p => p.Value == progId));
             return type != null ? Activator.CreateInstance(type) : throw new COMException("Invalid class string " + progId);
+        }
+
+        // An assembly some of whose types name assemblies that do not load still offers the others.
+        private static Type[] LoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }
     }
 }
