@@ -6,8 +6,8 @@ public class AppUtils
 {
     public static string GetAppPath()
     {
-        // Trims leading and trailing slashes, so the result has no trailing separator; callers
-        // must add one when joining paths.
-        return Path.GetDirectoryName(typeof(AppUtils).Assembly.Location).Trim("\\/".ToCharArray());
+        // Trims trailing slashes, so the result has no trailing separator; callers must add one
+        // when joining paths.
+        return Path.GetDirectoryName(typeof(AppUtils).Assembly.Location).TrimEnd("\\/".ToCharArray());
     }
 }
