@@ -104,7 +104,7 @@ internal class QuadriCommunication : IQuadriCommunication
             }
         }
 
-        return new QuadriTask((Task)TaskConnectionManager.CreateGeneralDesignTask(taskName, Civil3DTaskTemplate, folder), parentTaskPath);
+        return new QuadriTask((Task)TaskConnectionManager.CreateGeneralDesignTask(taskName, Civil3DTaskTemplate, folder), taskPath);
     }
 
     public void EnsureTemplateRegistered()
