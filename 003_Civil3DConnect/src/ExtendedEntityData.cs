@@ -34,9 +34,9 @@ namespace Civil3DConnect
 
                 if (values != null && values.Length >= 3)
                 {
-                    // Stepping by three assumes every app's XData is exactly three values long;
-                    // other layouts can misalign the search.
-                    for (var i = 0; i < values.Length; i += 3)
+                    // Every value is looked at, since other apps' XData, of any length, may
+                    // come before this app's triple.
+                    for (var i = 0; i < values.Length; i++)
                     {
                         var val = values[i];
                         if (val.TypeCode == (int)Autodesk.AutoCAD.DatabaseServices.DxfCode.ExtendedDataRegAppName
