@@ -54,7 +54,7 @@ namespace Civil3DConnect.Persistence
         public void Clear()
         {
             _selectedObjectHandlesByDwgPath = null;
-            _currentSelection?.Clear();
+            _currentSelection = null;
         }
 
         /// <summary>
