@@ -33,7 +33,8 @@ public class Network : Entity
     internal readonly ObjectIdCollection Pipes = new(), Structures = new();
     public ObjectId PartsListId { get; set; }
 
-    public static ObjectId Create(CivilDocument document, ref string name) => Store.Add(document.Database, new Network { Name = name });
+    // A new network is an entity of model space, as its parts are (the plug-in reads only such networks).
+    public static ObjectId Create(CivilDocument document, ref string name) => Store.AddToModelSpace(document.Database, new Network { Name = name });
     public ObjectIdCollection GetPipeIds() => Store.Live(Pipes);
     public ObjectIdCollection GetStructureIds() => Store.Live(Structures);
 
