@@ -58,9 +58,13 @@ namespace Civil3DConnect.Entities
                             dic.Add(item.EntityId, item);
                         }
 
-                        // This holds the entity currently being converted. Each pass of the loop
-                        // moves it to the entity linked by EntityAfter.
-                        Autodesk.Civil.DatabaseServices.AlignmentEntity enti = null;
+                        // This holds the entity currently being converted: first the head of the
+                        // chain, whose EntityBefore lookup throws. Each pass of the loop moves it to
+                        // the entity linked by EntityAfter.
+                        Autodesk.Civil.DatabaseServices.AlignmentEntity enti = dic.Values.FirstOrDefault(e =>
+                        {
+                            try { _ = e.EntityBefore; return false; } catch (Exception) { return true; }
+                        });
 
                         // Element numbers start at 1 and run in emission order across the whole
                         // alignment, including sub-entities and split circles.
