@@ -128,9 +128,8 @@ namespace Civil3DConnect.Converters
 
             ObjectId featureSiteId = ObjectId.Null;
 
-            // ToUpper is called on typeStr here without the empty check above, so a missing
-            // ObjectType attribute must still yield a non-null string.
-            if (typeStr.ToUpper() == FeatureTypeId.SITEFEATURELINE.ToString())
+            // A feature that Quadri types by its feature type alone has no ObjectType attribute.
+            if (typeStr?.ToUpper() == FeatureTypeId.SITEFEATURELINE.ToString())
             {
                 featureSiteId = ((ObjectIdProxy)_drawingExternalIdCache.FindC3DObject(extIdPointParentSite)).BackingId;
 
