@@ -138,7 +138,7 @@ namespace Civil3DConnect.Converters
             // Attributes are only written when a new alignment was created here or the cache
             // returned an id. An update found by GUID leaves id null, so no attributes are written
             // on that path.
-            if (!id.IsNull())
+            if (id?.IsNull() == false)
             {
                 var c3dObject = ts.GetObjectForWrite(id);
                 _attributesProvider.SetAttribute2C3dObject(DisplayTag, feature, c3dObject, doc, ts, scale, IsPlanned );
