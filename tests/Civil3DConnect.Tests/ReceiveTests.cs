@@ -28,64 +28,26 @@ namespace Civil3DConnect.Tests
 {
     public class ReceiveTests : PluginFixture
     {
+        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        // As ImportFromQuadri receives: into a saved drawing, here with the styles a template gives.
+        public ReceiveTests()
+        {
+            Document.Database.SaveAs(Path.Combine(_folder, "Road.dwg"), true, DwgVersion.Newest, null);
+            var styles = CivilApplication.ActiveDocument.Styles;
+            styles.AlignmentStyles.Add("Standard");
+            styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard");
+        }
+
         [Fact]
         public void TaskFeaturesComeIntoTheDrawingAtItsScale()
         {
-            // Quadri holds the features in a task that the design task takes as its calculation basis.
-            var comm = Resolve<IQuadriCommunication>();
-            var task = NewTask("Road");
-            var source = NewTask("Terrain");
-            var tin = new NDAPI_TinSurface { Boundary = Surface(new[] { 0, 0, 10, 0, 10, 10, 0, 10.0 }) };
-            new[] { 0, 0, 1, 10, 0, 2, 10, 10, 3, 0, 10, 4.0 }.Select((v, i) => (v, i)).GroupBy(p => p.i / 3)
-                .ToList().ForEach(g => tin.AddVertex(g.ElementAt(0).v, g.ElementAt(1).v, g.ElementAt(2).v));
-            tin.Indexes.AddRange(new uint[] { 0, 1, 2, 0, 2, 3 });
-            var solid = new NDAPI_BoundedSolid();
-            solid.AddBoundary(Surface(new[] { 0, 0, 2, 0, 2, 2.0 }));
-            var line = new NDAPI_Polyline();
-            line.AppendVertex(1, 2, 3);
-            line.AppendVertex(4, 6, 3);
-            var axis = new NDAPI_DesignCurve();
-            axis.HorizontalSegments.Add(new HorizontalAlignmentElement { ElementNo = 1, EndX = 100, ToStation = 100 });
-            var features = new[]
-            {
-                Make(0, line, "SitelessFeatureLine", "Edge"),
-                Make((int)FeatureTypeId.TerrestrialElevationPoint, new NDAPI_Point(10, 20, 3), null, "Top"),
-                Make((int)FeatureTypeId.LinearElement, axis, null, "Axis"),
-                Make((int)FeatureTypeId.UnspecifiedLandCoverArea, tin, null, "Ground"),
-                Make((int)FeatureTypeId.Course, solid, null, "Base"),
-                Make(999, new NDAPI_Point(0, 0, 0), null, "Unknown"),
-            };
-            var session = new QuadriSession(new Session());
-            session.StartSession(source);
-            foreach (var feature in features)
-            {
-                source.CreateFeature(session.BackingSession, feature);
-            }
-            session.EndSession();
-            Assert.Equal(0, DCM_NDAPI.Instance.SetCalculationBasis(task.GUID.ToString(), new List<string> { source.GUID.ToString() }, null));
+            var results = Receive(Held(Features()), UnitsConverter.GetConversionFactor(UnitsValue.Meters, UnitsValue.Millimeters));
 
-            // As ImportFromQuadri: a saved drawing, then Import's steps in one transaction, in a
-            // millimetre drawing (metres to drawing units).
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            Document.Database.SaveAs(Path.Combine(folder, "Road.dwg"), true, DwgVersion.Newest, null);
-            var styles = CivilApplication.ActiveDocument.Styles; // as a drawing template gives them
-            styles.AlignmentStyles.Add("Standard");
-            styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard");
-            var scale = UnitsConverter.GetConversionFactor(UnitsValue.Meters, UnitsValue.Millimeters);
-            var model = new ProgressModel { Cancellable = true, Title = "Receive from Quadri", TokenSource = new CancellationTokenSource() };
-            List<SummaryData> results;
-            using (var progress = Scope.Resolve<IProgress>(new TypedParameter(typeof(ProgressModel), model)))
-            using (var transaction = Resolve<IApplicationProxy>().DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
-            {
-                comm.CreatePropertySetDefinition(transaction, task);
-                Resolve<IDrawingExternalIDCache>().GetAllExternalIDsFromDrawing();
-                results = comm.ImportUsingNDAPI(task, progress, transaction, scale);
-                transaction.Commit();
-            }
-
-            // Every feature is listed under its Quadri type; one no converter takes is marked, not drawn.
+            // Every feature is listed under its Quadri type (the converter goes by the feature type, or by
+            // the ObjectType attribute the connector sends); one no converter takes is marked, not drawn.
             Assert.Equal(new[] { "Edge", "Top", "Axis", "Ground", "Base", "Unknown" }, results.Select(r => r.Name));
-            Assert.Equal(new[] { "SitelessFeatureLine", "TerrestrialElevationPoint", "LinearElement", "UnspecifiedLandCoverArea", "Course", "999" },
+            Assert.Equal(new[] { "RoadVergeOtherRoadArea", "CogoPoint", "LinearElement", "UnspecifiedLandCoverArea", "Course", "999" },
                 results.Select(r => r.ParentNodes.Single()));
             Assert.Equal(Enumerable.Repeat(EntityProcessedStatus.Successful, 5).Append(EntityProcessedStatus.Exception), results.Select(r => r.Status));
             using var read = Document.Database.TransactionManager.StartTransaction();
@@ -108,7 +70,78 @@ namespace Civil3DConnect.Tests
                 return (string)set.GetAt(set.PropertyNameToId(key));
             }
             Assert.Equal(results.Take(5).Select(r => r.Name), new DBObject[] { featureLine, cogo, alignment, surface, mesh }.Select(o => Attribute(o, "OBJ_NAME")));
-            Directory.Delete(folder, true);
+        }
+
+        // Received again, the alignment, surface and solid found by their feature GUID in the task are
+        // updated in place.
+        [Fact]
+        public void FeaturesReceivedAgainUpdateWhatTheyDrew()
+        {
+            var task = Held(Features());
+            Receive(task, 1);
+            var again = Receive(task, 1);
+
+            Assert.Equal(Enumerable.Repeat(EntityProcessedStatus.Successful, 5).Append(EntityProcessedStatus.Exception), again.Select(r => r.Status));
+            using var read = Document.Database.TransactionManager.StartTransaction();
+            var space = (BlockTableRecord)read.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Document.Database), OpenMode.ForRead);
+            var drawn = space.Cast<ObjectId>().Select(id => read.GetObject(id, OpenMode.ForRead)).ToList();
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { drawn.OfType<Alignment>().Count(), drawn.OfType<TinSurface>().Count(), drawn.OfType<SubDMesh>().Count() });
+        }
+
+        // A line string, a point, an alignment, a TIN surface and a solid as Quadri holds them, and a
+        // feature of a type no converter takes.
+        private static Feature[] Features()
+        {
+            var tin = new NDAPI_TinSurface { Boundary = Surface(new[] { 0, 0, 10, 0, 10, 10, 0, 10.0 }) };
+            new[] { 0, 0, 1, 10, 0, 2, 10, 10, 3, 0, 10, 4.0 }.Select((v, i) => (v, i)).GroupBy(p => p.i / 3)
+                .ToList().ForEach(g => tin.AddVertex(g.ElementAt(0).v, g.ElementAt(1).v, g.ElementAt(2).v));
+            tin.Indexes.AddRange(new uint[] { 0, 1, 2, 0, 2, 3 });
+            var solid = new NDAPI_BoundedSolid();
+            solid.AddBoundary(Surface(new[] { 0, 0, 2, 0, 2, 2.0 }));
+            var line = new NDAPI_Polyline();
+            line.AppendVertex(1, 2, 3);
+            line.AppendVertex(4, 6, 3);
+            var axis = new NDAPI_DesignCurve();
+            axis.HorizontalSegments.Add(new HorizontalAlignmentElement { ElementNo = 1, EndX = 100, ToStation = 100 });
+            return new[]
+            {
+                Make((int)FeatureTypeId.RoadVergeOtherRoadArea, line, null, "Edge"),
+                Make(0, new NDAPI_Point(10, 20, 3), "CogoPoint", "Top"),
+                Make((int)FeatureTypeId.LinearElement, axis, null, "Axis"),
+                Make((int)FeatureTypeId.UnspecifiedLandCoverArea, tin, null, "Ground"),
+                Make((int)FeatureTypeId.Course, solid, null, "Base"),
+                Make(999, new NDAPI_Point(0, 0, 0), null, "Unknown"),
+            };
+        }
+
+        // Quadri holds the features in a task that the design task takes as its calculation basis.
+        private IQuadriTask Held(params Feature[] features)
+        {
+            var task = NewTask("Road");
+            var source = NewTask("Terrain");
+            var session = new QuadriSession(new Session());
+            session.StartSession(source);
+            foreach (var feature in features)
+            {
+                source.CreateFeature(session.BackingSession, feature);
+            }
+            session.EndSession();
+            Assert.Equal(0, DCM_NDAPI.Instance.SetCalculationBasis(task.GUID.ToString(), new List<string> { source.GUID.ToString() }, null));
+            return task;
+        }
+
+        // Import's steps under ImportFromQuadri, in one transaction.
+        private List<SummaryData> Receive(IQuadriTask task, double scale)
+        {
+            var comm = Resolve<IQuadriCommunication>();
+            var model = new ProgressModel { Cancellable = true, Title = "Receive from Quadri", TokenSource = new CancellationTokenSource() };
+            using var progress = Scope.Resolve<IProgress>(new TypedParameter(typeof(ProgressModel), model));
+            using var transaction = Resolve<IApplicationProxy>().DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction();
+            comm.CreatePropertySetDefinition(transaction, task);
+            Resolve<IDrawingExternalIDCache>().GetAllExternalIDsFromDrawing();
+            var results = comm.ImportUsingNDAPI(task, progress, transaction, scale);
+            transaction.Commit();
+            return results;
         }
 
         /// <summary>
