@@ -51,8 +51,7 @@ namespace Civil3DConnect.Tests
                 results.Select(r => r.ParentNodes.Single()));
             Assert.Equal(Enumerable.Repeat(EntityProcessedStatus.Successful, 5).Append(EntityProcessedStatus.Exception), results.Select(r => r.Status));
             using var read = Document.Database.TransactionManager.StartTransaction();
-            var space = (BlockTableRecord)read.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Document.Database), OpenMode.ForRead);
-            var drawn = space.Cast<ObjectId>().Select(id => read.GetObject(id, OpenMode.ForRead)).ToList();
+            var drawn = Drawn(read);
             var featureLine = drawn.OfType<FeatureLine>().Single();
             var cogo = drawn.OfType<CogoPoint>().Single();
             var alignment = drawn.OfType<Alignment>().Single();
@@ -83,8 +82,7 @@ namespace Civil3DConnect.Tests
 
             Assert.Equal(Enumerable.Repeat(EntityProcessedStatus.Successful, 5).Append(EntityProcessedStatus.Exception), again.Select(r => r.Status));
             using var read = Document.Database.TransactionManager.StartTransaction();
-            var space = (BlockTableRecord)read.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Document.Database), OpenMode.ForRead);
-            var drawn = space.Cast<ObjectId>().Select(id => read.GetObject(id, OpenMode.ForRead)).ToList();
+            var drawn = Drawn(read);
             Assert.Equal(new[] { 1, 1, 1 }, new[] { drawn.OfType<Alignment>().Count(), drawn.OfType<TinSurface>().Count(), drawn.OfType<SubDMesh>().Count() });
         }
 
@@ -93,8 +91,10 @@ namespace Civil3DConnect.Tests
         private static Feature[] Features()
         {
             var tin = new NDAPI_TinSurface { Boundary = Surface(new[] { 0, 0, 10, 0, 10, 10, 0, 10.0 }) };
-            new[] { 0, 0, 1, 10, 0, 2, 10, 10, 3, 0, 10, 4.0 }.Select((v, i) => (v, i)).GroupBy(p => p.i / 3)
-                .ToList().ForEach(g => tin.AddVertex(g.ElementAt(0).v, g.ElementAt(1).v, g.ElementAt(2).v));
+            tin.AddVertex(0, 0, 1);
+            tin.AddVertex(10, 0, 2);
+            tin.AddVertex(10, 10, 3);
+            tin.AddVertex(0, 10, 4);
             tin.Indexes.AddRange(new uint[] { 0, 1, 2, 0, 2, 3 });
             var solid = new NDAPI_BoundedSolid();
             solid.AddBoundary(Surface(new[] { 0, 0, 2, 0, 2, 2.0 }));
@@ -142,6 +142,12 @@ namespace Civil3DConnect.Tests
             var results = comm.ImportUsingNDAPI(task, progress, transaction, scale);
             transaction.Commit();
             return results;
+        }
+
+        private List<DBObject> Drawn(Transaction read)
+        {
+            var space = (BlockTableRecord)read.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Document.Database), OpenMode.ForRead);
+            return space.Cast<ObjectId>().Select(id => read.GetObject(id, OpenMode.ForRead)).ToList();
         }
 
         /// <summary>
