@@ -103,6 +103,7 @@ public partial class DCM_NDAPI
         {
             Name = name,
             Kind = TaskType.TaskType_Type.TT_GENERALDESIGN,
+            Id = ++_lastFolderId,
             Category = TaskCategories.GeneralDesign,
             Status = TaskType.ReservationStatus.Reserved
         });
@@ -159,7 +160,7 @@ public partial class DCM_NDAPI
         {
             return -5;
         }
-        folderId = Add(parent, new StoredTask { Name = name, Kind = TaskType.TaskType_Type.TT_FOLDER, FolderId = ++_lastFolderId }).FolderId;
+        folderId = Add(parent, new StoredTask { Name = name, Kind = TaskType.TaskType_Type.TT_FOLDER, FolderId = ++_lastFolderId, Id = _lastFolderId }).FolderId;
         return Ok;
     }
 
@@ -399,7 +400,7 @@ public partial class DCM_NDAPI
 
     private static TaskType Describe(StoredTask task, bool withChildren)
     {
-        TaskType node = new TaskType(task.Kind) { GUID = task.Guid, ID = task.FolderId, Name = task.Name, Status = task.Status, Time = task.Time };
+        TaskType node = new TaskType(task.Kind) { GUID = task.Guid, ID = task.Id, Name = task.Name, Status = task.Status, Time = task.Time };
         if (withChildren)
         {
             node.Children.AddRange(task.Children.Select(child => Describe(child, true)));

@@ -44,6 +44,11 @@ internal class StoredTask
 {
     public Guid Guid { get; } = Guid.NewGuid();
     public int FolderId { get; set; }
+
+    /// <summary>
+    /// A folder's or general design task's number in the model (from one sequence); 0 for other tasks.
+    /// </summary>
+    public int Id { get; set; }
     public string Name { get; set; }
     public TaskType.TaskType_Type Kind { get; set; }
     public DCM_NDAPI.TaskCategories Category { get; set; }

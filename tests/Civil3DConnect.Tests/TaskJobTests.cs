@@ -61,6 +61,8 @@ namespace Civil3DConnect.Tests
         [Fact]
         public void ClearTaskDeletesTheFeaturesOfTheTaskAndOfItsAlignmentTasks()
         {
+            var other = ((QuadriTask)_quadri.CreateGeneralDesignTask("Other", "/", _quadri.GetTaskFolders(false))).BackingTask;
+            var otherAlignment = TaskConnectionManager.CreateNonReferencedAlignmentTask(other, new Alignment { Name = "B1" }, null, other.GUID);
             var created = _quadri.CreateGeneralDesignTask("Road", "/", _quadri.GetTaskFolders(false));
             var owner = ((QuadriTask)created).BackingTask;
             var alignment = TaskConnectionManager.CreateNonReferencedAlignmentTask(owner, new Alignment { Name = "A1" }, null, owner.GUID);
@@ -84,6 +86,7 @@ namespace Civil3DConnect.Tests
 
             Assert.Empty(owner.GetResultFeatures());
             Assert.Empty(alignment.GetResultFeatures());
+            Assert.NotEmpty(otherAlignment.GetResultFeatures());
             Assert.NotNull(_quadri.UpdateTask(created));
         }
 

@@ -26,7 +26,7 @@ namespace Novapoint.Service.TaskConnector.Tests
       IQuadriTask root = new QuadriTask(TaskConnectionManager.GetGeneralDesignTasks("Civil3dTaskConnector", false), "/");
       IQuadriTask listed = root.ChildTasks.Single().ChildTasks.Single().ChildTasks.Single();
       Assert.Equal(("/Roads", "/Roads/North/Road", "/Roads/North/Road/Side"), (root.ChildTasks[0].Path, listed.Path, listed.ChildTasks.Single().Path));
-      Assert.Equal((2L, 0L), (root.ChildTasks[0].ChildTasks[0].ID, listed.ID));
+      Assert.Equal((2L, 3L), (root.ChildTasks[0].ChildTasks[0].ID, listed.ID));
       Assert.True(listed.IsTaskTypeComposite() && !listed.IsTaskReservationStatusUndefined() && !root.ChildTasks[0].IsTaskTypeComposite());
       Assert.Equal(classes.GUID, TaskConnectionManager.GetTasks(Categories.ClassificationSet, false).ChildTasks.Single().GUID);
       Assert.Equal(2, TaskConnectionManager.GetTasks(Categories.ALL, false).ChildTasks.Count);
