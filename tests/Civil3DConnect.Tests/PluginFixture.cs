@@ -1,7 +1,10 @@
 using System;
+using System.IO;
+using System.Reflection;
 using Autofac;
 using Autodesk.AutoCAD.ApplicationServices;
 using Brimeto.Quadri.ConnectorCommon.Logging;
+using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Brimeto.Quadri.ConnectorCommon.UI;
 using Brimeto.Quadri.ConnectorCommon.UI.Models;
 using Civil3DConnect.Converters;
@@ -35,6 +38,34 @@ namespace Civil3DConnect.Tests
             DCM_NDAPI.Reset();
             Application.DocumentManager.MdiActiveDocument = Document;
             Scope = Build().BeginLifetimeScope();
+            // The plug-in registers its task template once a process, from beside its assembly
+            // (here the test runner's shadow copy); each test starts on a new model.
+            typeof(QuadriCommunication).GetField("_templateRegistered", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            CopyTaskTemplates();
+        }
+
+        /// <summary>
+        /// A general design task at the root, made as the create-task job makes it.
+        /// </summary>
+        protected IQuadriTask NewTask(string name)
+        {
+            var quadri = Resolve<IQuadriCommunication>();
+            return quadri.CreateGeneralDesignTask(name, "/", quadri.GetTaskFolders(false));
+        }
+
+        /// <summary>
+        /// Puts 003's TaskTemplates where its build puts them: beside the plug-in's output folder.
+        /// </summary>
+        private static void CopyTaskTemplates()
+        {
+            var target = Path.Combine(Path.GetDirectoryName(typeof(QuadriCommunication).Assembly.Location), "..", "Civil3dConnector2", "TaskTemplates");
+            var source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "003_Civil3DConnect", "TaskTemplates");
+            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(target, file.Substring(source.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy, true);
+            }
         }
 
         public void Dispose() => Scope.Dispose();

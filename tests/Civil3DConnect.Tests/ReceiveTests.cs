@@ -150,17 +150,6 @@ namespace Civil3DConnect.Tests
             return space.Cast<ObjectId>().Select(id => read.GetObject(id, OpenMode.ForRead)).ToList();
         }
 
-        /// <summary>
-        /// A task from the plug-in's template through the TaskConnector, since the template folder
-        /// QuadriCommunication registers is not beside the test assembly.
-        /// </summary>
-        private static IQuadriTask NewTask(string name)
-        {
-            var template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../003_Civil3DConnect/TaskTemplates/Default Civil 3D");
-            TaskConnectionManager.RegisterGeneralDesignTaskTemplate("Default Civil 3D", "DefaultCivilConnector", Path.GetFullPath(template));
-            return new QuadriTask(TaskConnectionManager.CreateGeneralDesignTask(name, "Default Civil 3D", (TaskFolder)null), "/" + name);
-        }
-
         private static Feature Make(int typeId, Geometry geometry, string objectType, string name)
         {
             var multi = new NDAPI_MultiGeometry();

@@ -285,16 +285,5 @@ namespace Civil3DConnect.Tests
             tr.Commit();
             return id;
         }
-
-        /// <summary>
-        /// A task from the plug-in's template, registered through the TaskConnector, since the folder
-        /// QuadriCommunication registers from is not beside the test assembly.
-        /// </summary>
-        private static IQuadriTask NewTask(string name)
-        {
-            var template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../003_Civil3DConnect/TaskTemplates/Default Civil 3D");
-            TaskConnectionManager.RegisterGeneralDesignTaskTemplate("Default Civil 3D", "DefaultCivilConnector", Path.GetFullPath(template));
-            return new QuadriTask(TaskConnectionManager.CreateGeneralDesignTask(name, "Default Civil 3D", (TaskFolder)null), "/" + name);
-        }
     }
 }

@@ -31,7 +31,7 @@ namespace Civil3DConnect.Tests
                 new[] { ParentNodeType.CenterlineAlignment, ParentNodeType.Surface, ParentNodeType.PipeNetwork, ParentNodeType.CogoPoint, ParentNodeType.Polyline2d, ParentNodeType.Line }
                     .Select(type => collector.CollectEntities(type, false).Single().Name));
 
-            var task = StandInDrawing.NewTask("Select");
+            var task = NewTask("Select");
             Pick(Resolve<ISelectionHandler>(), task, drawing.Line, drawing.Alignment);
             var file = task.MainProjectFile;
             try
@@ -70,7 +70,7 @@ namespace Civil3DConnect.Tests
         public void AfterTheTaskChangesTheNextPickLoadsThatTasksSavedSelection()
         {
             var drawing = new StandInDrawing(Document.Database);
-            IQuadriTask first = StandInDrawing.NewTask("First"), second = StandInDrawing.NewTask("Second");
+            IQuadriTask first = NewTask("First"), second = NewTask("Second");
             var handler = Resolve<ISelectionHandler>();
             Pick(handler, second, drawing.Line);
             handler.Clear();

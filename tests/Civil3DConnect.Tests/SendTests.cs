@@ -106,17 +106,6 @@ namespace Civil3DConnect.Tests
             }
         }
 
-        /// <summary>
-        /// A general design task from the plug-in's template, made through the TaskConnector: the
-        /// template folder QuadriCommunication registers is not beside the test assembly.
-        /// </summary>
-        public static IQuadriTask NewTask(string name)
-        {
-            var template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../003_Civil3DConnect/TaskTemplates/Default Civil 3D");
-            TaskConnectionManager.RegisterGeneralDesignTaskTemplate("Default Civil 3D", "DefaultCivilConnector", Path.GetFullPath(template));
-            return new QuadriTask(TaskConnectionManager.CreateGeneralDesignTask(name, "Default Civil 3D", (TaskFolder)null), "/" + name);
-        }
-
         public IEnumerable<ObjectId> All => new[] { Line, Polyline, Polyline3d, Point, CogoPoint, Alignment, Surface, Network, Solid };
     }
 
@@ -215,7 +204,7 @@ namespace Civil3DConnect.Tests
             var selection = new Selection();
             foreach (var id in objects) selection.SelectObject(id.Handle.Value, true);
             Resolve<ISelectionHandler>().SetSelectedObjects(selection);
-            var task = StandInDrawing.NewTask("Send");
+            var task = NewTask("Send");
             var model = new ProgressModel { Cancellable = true, Title = "Send to Quadri", TokenSource = new CancellationTokenSource() };
             using (var progress = Scope.Resolve<IProgress>(new TypedParameter(typeof(Func<ProgressModel, IProgressForm>), (Func<ProgressModel, IProgressForm>)(m => Scope.Resolve<IProgressForm>(new TypedParameter(typeof(ProgressModel), m)))), new TypedParameter(typeof(ProgressModel), model)))
             {

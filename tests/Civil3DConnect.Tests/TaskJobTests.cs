@@ -21,9 +21,6 @@ namespace Civil3DConnect.Tests
         public TaskJobTests()
         {
             _quadri = Resolve<IQuadriCommunication>();
-            // The plug-in registers its template once a process; each test starts on a new model.
-            typeof(QuadriCommunication).GetField("_templateRegistered", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            CopyTaskTemplates();
         }
 
         [Fact]
@@ -88,22 +85,6 @@ namespace Civil3DConnect.Tests
             Assert.Empty(alignment.GetResultFeatures());
             Assert.NotEmpty(otherAlignment.GetResultFeatures());
             Assert.NotNull(_quadri.UpdateTask(created));
-        }
-
-        /// <summary>
-        /// Puts 003's TaskTemplates where its build puts them: beside the plug-in's output folder
-        /// (here the folder the test runner loaded the plug-in from, a shadow copy).
-        /// </summary>
-        private static void CopyTaskTemplates()
-        {
-            var target = Path.Combine(Path.GetDirectoryName(typeof(QuadriCommunication).Assembly.Location), "..", "Civil3dConnector2", "TaskTemplates");
-            var source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "003_Civil3DConnect", "TaskTemplates");
-            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(target, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy, true);
-            }
         }
     }
 }
