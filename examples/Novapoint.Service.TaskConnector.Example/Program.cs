@@ -69,7 +69,7 @@ namespace Novapoint.Service.TaskConnector.Example
     {
       foreach (IQuadriTask child in task.ChildTasks)
       {
-        Console.WriteLine("  " + child.Path + (child.ID != 0 ? " (folder " + child.ID + ")" : child.IsTaskTypeComposite() ? " (general design task)" : ""));
+        Console.WriteLine("  " + child.Path + (child.IsTaskTypeComposite() ? " (general design task " : " (folder ") + child.ID + ")");
         Print(child);
       }
     }
