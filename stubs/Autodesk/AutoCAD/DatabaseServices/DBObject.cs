@@ -96,7 +96,7 @@ public abstract class DBObject : Drawable
     }
     protected internal virtual void CloneData() { }
 
-    // The objects this one owns that enter the database with it (vertices, face records).
+    // The objects this one owns that enter the database with it (a 3D polyline's vertices).
     protected internal virtual IEnumerable<DBObject> OwnedObjects => Enumerable.Empty<DBObject>();
 }
 
@@ -146,11 +146,8 @@ public abstract class Entity : DBObject
 
 public abstract class Curve : Entity
 {
-    public virtual double StartParam => 0;
     public abstract double EndParam { get; }
     public abstract Point3d GetPointAtParameter(double value);
-    public virtual Point3d StartPoint => GetPointAtParameter(StartParam);
-    public virtual Point3d EndPoint => GetPointAtParameter(EndParam);
 }
 
 public struct Handle : IEquatable<Handle>
@@ -160,8 +157,6 @@ public struct Handle : IEquatable<Handle>
     public bool Equals(Handle other) => Value == other.Value;
     public override bool Equals(object obj) => obj is Handle h && Equals(h);
     public override int GetHashCode() => Value.GetHashCode();
-    public static bool operator ==(Handle a, Handle b) => a.Value == b.Value;
-    public static bool operator !=(Handle a, Handle b) => a.Value != b.Value;
     public override string ToString() => Value.ToString("X");
 }
 

@@ -20,8 +20,8 @@ public enum Intersect
 public class Line : Curve
 {
     public Line(Point3d pointer1, Point3d pointer2) { StartPoint = pointer1; EndPoint = pointer2; }
-    public override Point3d StartPoint { get; }
-    public override Point3d EndPoint { get; }
+    public Point3d StartPoint { get; }
+    public Point3d EndPoint { get; }
     public override double EndParam => StartPoint.DistanceTo(EndPoint);
     public override Point3d GetPointAtParameter(double value) => EndParam == 0 ? StartPoint : StartPoint + (EndPoint - StartPoint) * (value / EndParam);
     protected internal override IEnumerable<Point3d> GetPoints() => new[] { StartPoint, EndPoint };
@@ -128,24 +128,13 @@ public class FaceRecord : Vertex
     public override void TransformBy(Matrix3d transform) { }
 }
 
-// A polyface mesh owns its vertices, then its face records; enumerating yields their ids in that order.
+// A polyface mesh owns its vertices, then its face records, and enumerates their ids; nothing here
+// appends any, so it enumerates none.
 [DxfName("POLYLINE")]
 public class PolyFaceMesh : Entity, IEnumerable<ObjectId>
 {
-    List<Vertex> records = new();
     public PolyFaceMesh() { }
-    public ObjectId AppendVertex(PolyFaceMeshVertex vertex) => Append(vertex, records.TakeWhile(r => r is PolyFaceMeshVertex).Count());
-    public ObjectId AppendFaceRecord(FaceRecord face) => Append(face, records.Count);
-    ObjectId Append(Vertex record, int index)
-    {
-        records.Insert(index, record);
-        return Database?.Add(record, ObjectId) ?? ObjectId.Null;
-    }
-    protected internal override IEnumerable<Point3d> GetPoints() => records.OfType<PolyFaceMeshVertex>().Where(v => !v.IsErased).Select(v => v.Position);
-    public override void TransformBy(Matrix3d transform) => records.ForEach(r => r.TransformBy(transform));
-    protected internal override IEnumerable<DBObject> OwnedObjects => records;
-    protected internal override void CloneData() => records = records.Select(r => (Vertex)r.Clone()).ToList();
-    public IEnumerator<ObjectId> GetEnumerator() => records.Where(r => !r.IsErased).Select(r => r.ObjectId).ToList().GetEnumerator();
+    public IEnumerator<ObjectId> GetEnumerator() => Enumerable.Empty<ObjectId>().GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 }
 

@@ -37,7 +37,6 @@ public sealed class SelectionSet : IEnumerable<SelectedObject>
 {
     readonly List<ObjectId> ids;
     internal SelectionSet(List<ObjectId> ids) { this.ids = ids; }
-    public int Count => ids.Count;
     public ObjectId[] GetObjectIds() => ids.ToArray();
     public IEnumerator<SelectedObject> GetEnumerator() => ids.Select(id => new SelectedObject(id)).GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -65,16 +64,8 @@ public sealed class Editor
     // A dialog steps aside while the user works in the drawing (display only).
     public EditorUserInteraction StartUserInteraction(System.Windows.Forms.Control modalForm) => new();
 
-    // No one picks objects here: the prompt takes the objects selected beforehand (the implied
-    // selection, used once) and is cancelled when there are none.
-    List<ObjectId> implied = new();
-    public void SetImpliedSelection(ObjectId[] selectedObjects) => implied = selectedObjects.ToList();
-    public PromptSelectionResult GetSelection()
-    {
-        var ids = implied;
-        implied = new();
-        return ids.Count == 0 ? new(PromptStatus.Cancel, null) : new(PromptStatus.OK, new SelectionSet(ids));
-    }
+    // No one picks objects here: the prompt is cancelled.
+    public PromptSelectionResult GetSelection() => new(PromptStatus.Cancel, null);
 
     // The entities of model space that are not erased and match every filter entry: DXF code 0
     // against the DXF name of their class, 8 against their layer, each a comma list of names

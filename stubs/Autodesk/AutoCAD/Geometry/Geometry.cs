@@ -17,8 +17,6 @@ public struct Point2d : IEquatable<Point2d>
     public bool Equals(Point2d p) => X == p.X && Y == p.Y;
     public override bool Equals(object obj) => obj is Point2d p && Equals(p);
     public override int GetHashCode() => X.GetHashCode() * 31 ^ Y.GetHashCode();
-    public static bool operator ==(Point2d a, Point2d b) => a.Equals(b);
-    public static bool operator !=(Point2d a, Point2d b) => !a.Equals(b);
     public override string ToString() => $"({X},{Y})";
 }
 
@@ -38,13 +36,10 @@ public struct Point3d : IEquatable<Point3d>
     public Point3d ScaleBy(double factor, Point3d basePoint) => basePoint + basePoint.GetVectorTo(this) * factor;
     public Point3d TransformBy(Matrix3d m) => m.Apply(this);
     public static Point3d operator +(Point3d p, Vector3d v) => new(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
-    public static Point3d operator -(Point3d p, Vector3d v) => new(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
     public static Vector3d operator -(Point3d a, Point3d b) => b.GetVectorTo(a);
     public bool Equals(Point3d p) => X == p.X && Y == p.Y && Z == p.Z;
     public override bool Equals(object obj) => obj is Point3d p && Equals(p);
     public override int GetHashCode() => (X.GetHashCode() * 31 ^ Y.GetHashCode()) * 31 ^ Z.GetHashCode();
-    public static bool operator ==(Point3d a, Point3d b) => a.Equals(b);
-    public static bool operator !=(Point3d a, Point3d b) => !a.Equals(b);
     public override string ToString() => $"({X},{Y},{Z})";
 }
 
@@ -60,16 +55,12 @@ public struct Vector3d : IEquatable<Vector3d>
     public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
     public Vector3d CrossProduct(Vector3d v) => new(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
     public static Vector3d operator +(Vector3d a, Vector3d b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-    public static Vector3d operator -(Vector3d a, Vector3d b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Vector3d operator -(Vector3d a) => new(-a.X, -a.Y, -a.Z);
     public static Vector3d operator *(Vector3d a, double f) => new(a.X * f, a.Y * f, a.Z * f);
-    public static Vector3d operator *(double f, Vector3d a) => a * f;
     public static Vector3d operator /(Vector3d a, double f) => new(a.X / f, a.Y / f, a.Z / f);
     public bool Equals(Vector3d v) => X == v.X && Y == v.Y && Z == v.Z;
     public override bool Equals(object obj) => obj is Vector3d v && Equals(v);
     public override int GetHashCode() => (X.GetHashCode() * 31 ^ Y.GetHashCode()) * 31 ^ Z.GetHashCode();
-    public static bool operator ==(Vector3d a, Vector3d b) => a.Equals(b);
-    public static bool operator !=(Vector3d a, Vector3d b) => !a.Equals(b);
 }
 
 internal static class Tolerance
