@@ -1,9 +1,6 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Brimeto.Quadri.ConnectorCommon.UI.Models;
-
-[assembly: InternalsVisibleTo("Novapoint.Service.TaskConnector.Tests")]
 
 namespace Brimeto.Quadri.ConnectorCommon.UI {
   /// <summary>
