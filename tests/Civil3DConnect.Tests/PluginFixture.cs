@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Autofac;
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Brimeto.Quadri.ConnectorCommon.UI;
@@ -14,7 +16,9 @@ using Civil3DConnect.Persistence;
 using Civil3DConnect.Proxies;
 using Civil3DConnect.Utilities;
 using Cyvovo.Novapoint.NDAPI;
+using Novapoint.Service.TaskConnector;
 using Xunit;
+using Feature = Novapoint.Service.TaskConnector.Feature;
 
 // Every test works the one Quadri stand-in model and the one active drawing, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -51,6 +55,37 @@ namespace Civil3DConnect.Tests
         {
             var quadri = Resolve<IQuadriCommunication>();
             return quadri.CreateGeneralDesignTask(name, "/", quadri.GetTaskFolders(false));
+        }
+
+        /// <summary>
+        /// Quadri holds the features in a task that the design task takes as its calculation basis.
+        /// </summary>
+        protected IQuadriTask Held(params Feature[] features)
+        {
+            var task = NewTask("Road");
+            var source = NewTask("Terrain");
+            var session = new QuadriSession(new Session());
+            session.StartSession(source);
+            foreach (var feature in features)
+            {
+                source.CreateFeature(session.BackingSession, feature);
+            }
+            session.EndSession();
+            Assert.Equal(0, DCM_NDAPI.Instance.SetCalculationBasis(task.GUID.ToString(), new List<string> { source.GUID.ToString() }, null));
+            return task;
+        }
+
+        /// <summary>
+        /// The entity added to the active drawing's model space.
+        /// </summary>
+        protected ObjectId Add(Entity entity)
+        {
+            using var tr = Document.Database.TransactionManager.StartTransaction();
+            var space = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Document.Database), OpenMode.ForWrite);
+            var id = space.AppendEntity(entity);
+            tr.AddNewlyCreatedDBObject(entity, true);
+            tr.Commit();
+            return id;
         }
 
         /// <summary>

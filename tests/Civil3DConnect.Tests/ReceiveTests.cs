@@ -14,10 +14,8 @@ using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Brimeto.Quadri.ConnectorCommon.UI;
 using Brimeto.Quadri.ConnectorCommon.UI.Models;
 using Civil3DConnect.Proxies;
-using Cyvovo.Novapoint.NDAPI;
 using Cyvovo.Novapoint.Service;
 using Cyvovo.Novapoint.Service.Geometry;
-using Novapoint.Service.TaskConnector;
 using Xunit;
 using Feature = Novapoint.Service.TaskConnector.Feature;
 using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
@@ -112,22 +110,6 @@ namespace Civil3DConnect.Tests
                 Make((int)FeatureTypeId.Course, solid, null, "Base"),
                 Make(999, new NDAPI_Point(0, 0, 0), null, "Unknown"),
             };
-        }
-
-        // Quadri holds the features in a task that the design task takes as its calculation basis.
-        private IQuadriTask Held(params Feature[] features)
-        {
-            var task = NewTask("Road");
-            var source = NewTask("Terrain");
-            var session = new QuadriSession(new Session());
-            session.StartSession(source);
-            foreach (var feature in features)
-            {
-                source.CreateFeature(session.BackingSession, feature);
-            }
-            session.EndSession();
-            Assert.Equal(0, DCM_NDAPI.Instance.SetCalculationBasis(task.GUID.ToString(), new List<string> { source.GUID.ToString() }, null));
-            return task;
         }
 
         // Import's steps under ImportFromQuadri, in one transaction.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Autodesk.Aec.PropertyData.DatabaseServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -13,13 +12,10 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.Settings;
 using Autofac;
 using Brimeto.Quadri.ConnectorCommon.Logging;
-using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Civil3DConnect.Entities;
 using Civil3DConnect.Proxies;
 using Civil3DConnect.Utilities;
-using Cyvovo.Novapoint.NDAPI;
 using Cyvovo.Novapoint.Service.Geometry;
-using Novapoint.Service.TaskConnector;
 using Xunit;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using Feature = Novapoint.Service.TaskConnector.Feature;
@@ -47,17 +43,15 @@ namespace Civil3DConnect.Tests
         [InlineData(DrawingUnitType.Feet, ImperialToMetricConversionType.ConvertAsInternationalSurvey, 1200.0 / 3937)]
         public void DrawingUnitsGiveTheSendAndReceiveScale(DrawingUnitType units, ImperialToMetricConversionType feet, double metresPerUnit)
         {
-            var type = typeof(Civil3dEntitiesManager);
-            var ctor = type.GetConstructors().Single();
-            var manager = ctor.Invoke(ctor.GetParameters().Select(p => Scope.ResolveOptional(p.ParameterType)).ToArray());
+            var manager = new Manager(Scope, null);
             var zone = CivilApplication.ActiveDocument.Settings.DrawingSettings.UnitZoneSettings;
             zone.DrawingUnits = units;
             zone.ImperialToMetricConversion = feet;
 
             double Scale(bool receive)
             {
-                type.GetMethod("GetDrawingScale", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { receive });
-                return (double)type.GetField("m_Scale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+                manager.Run("GetDrawingScale", receive);
+                return (double)manager.Get("m_Scale");
             }
 
             Assert.Equal(metresPerUnit, Scale(false), 12);
@@ -241,19 +235,13 @@ namespace Civil3DConnect.Tests
         [Fact]
         public void FeatureAttributesGoThroughTheQuadriPropertySet()
         {
-            var task = NewTask("Road");
-            var source = NewTask("Terrain");
             var feature = new Feature
             {
                 TypeId = (int)FeatureTypeId.Course,
                 Geometry = new NDAPI_Point(1, 2, 3),
                 Attributes = new List<KeyValuePair<string, string>> { new("OBJ_NAME", "Base"), new("Owner", "Town") },
             };
-            var session = new QuadriSession(new Session());
-            session.StartSession(source);
-            source.CreateFeature(session.BackingSession, feature);
-            session.EndSession();
-            DCM_NDAPI.Instance.SetCalculationBasis(task.GUID.ToString(), new List<string> { source.GUID.ToString() }, null);
+            var task = Held(feature);
             var solid = Add(new Solid3d());
 
             var doc = Resolve<IApplicationProxy>().DocumentManager.MdiActiveDocument;
@@ -274,16 +262,6 @@ namespace Civil3DConnect.Tests
             Assert.Equal(new[] { "OBJ_NAME", "Owner" }, definition.Definitions.Select(d => d.Name));
             var sent = attributes.GetAttributes(new C3DObject((IEntityProxy)DBObjectProxy.ToProxy(tr.GetObject(solid, OpenMode.ForRead)), null, "Base", "Solid", "0"), doc, 1, false);
             Assert.Contains(new KeyValuePair<string, string>("Solid Quadri properties|Owner", "Town"), sent);
-        }
-
-        private ObjectId Add(Entity entity)
-        {
-            using var tr = Document.Database.TransactionManager.StartTransaction();
-            var space = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Document.Database), OpenMode.ForWrite);
-            var id = space.AppendEntity(entity);
-            tr.AddNewlyCreatedDBObject(entity, true);
-            tr.Commit();
-            return id;
         }
     }
 }

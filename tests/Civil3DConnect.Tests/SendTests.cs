@@ -125,7 +125,11 @@ namespace Civil3DConnect.Tests
             Set("_settings", new QuadriConnectorSettings());
         }
 
-        public void Set(string field, object value) => typeof(Civil3dEntitiesManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_manager, value);
+        public void Set(string field, object value) => Field(field).SetValue(_manager, value);
+
+        public object Get(string field) => Field(field).GetValue(_manager);
+
+        private static FieldInfo Field(string name) => typeof(Civil3dEntitiesManager).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
 
         public object Run(string method, params object[] arguments)
         {
@@ -177,13 +181,7 @@ namespace Civil3DConnect.Tests
         public void AnObjectWithoutConverterOrWhoseConversionFailsIsReportedAndTheOthersAreStillSent()
         {
             var drawing = new StandInDrawing(Document.Database);
-            ObjectId empty = TinSurface.Create(Document.Database, "Empty"), grid;
-            using (var tr = Document.Database.TransactionManager.StartTransaction())
-            {
-                var space = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Document.Database), OpenMode.ForWrite);
-                grid = space.AppendEntity(new GridSurface { Name = "Grid" });
-                tr.Commit();
-            }
+            ObjectId empty = TinSurface.Create(Document.Database, "Empty"), grid = Add(new GridSurface { Name = "Grid" });
 
             var (features, results) = Send(new[] { empty, grid, drawing.Line });
 
