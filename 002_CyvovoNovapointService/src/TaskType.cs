@@ -35,7 +35,7 @@ namespace Cyvovo.Novapoint.Service
         public Guid GUID { get; set; }
 
         /// <summary>
-        /// The folder id for a task folder, 0 for a task.
+        /// The number of a task folder or general design task in the model, 0 for other tasks.
         /// </summary>
         public long ID { get; set; }
 
