@@ -98,14 +98,10 @@ public partial class DCM_NDAPI
     public int GetResultFeatures(string taskId, bool includeSubTasks, out List<FeatureData> features)
     {
         features = new List<FeatureData>();
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         features = (includeSubTasks ? task.SelfAndDescendants() : new[] { task }).SelectMany(t => t.Features).Select(feature => feature.Copy()).ToList();
         return Ok;
@@ -118,14 +114,10 @@ public partial class DCM_NDAPI
     public int GetFeatures(string taskId, string filter, out Dictionary<string, List<KeyValuePair<string, string>>> features)
     {
         features = null;
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         if (task.Features.Count > 0)
         {
@@ -140,14 +132,10 @@ public partial class DCM_NDAPI
     /// </summary>
     public int GetRealWorldFeatureIdPairList(string taskId, ref List<KeyValuePair<string, string>> pairs)
     {
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         List<KeyValuePair<string, string>> found = task.Features.Where(feature => feature.RealWorldId != null)
             .Select(feature => new KeyValuePair<string, string>(feature.Id.ToString(), feature.RealWorldId)).ToList();
@@ -200,14 +188,10 @@ public partial class DCM_NDAPI
 
     private int Delete(string taskId, List<string> ids, Predicate<FeatureData> match)
     {
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         if (ids == null)
         {

@@ -219,14 +219,10 @@ public partial class DCM_NDAPI
     /// </summary>
     public int TaskDefinitionProperties(int action, string taskId, ref List<KeyValuePair<string, string>> properties, int group)
     {
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         if (action == 1)
         {
@@ -250,14 +246,10 @@ public partial class DCM_NDAPI
     public int GetTaskFiles(string taskId, out List<string> files)
     {
         files = new List<string>();
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         if (task.FilesFolder != null && Directory.Exists(task.FilesFolder))
         {
@@ -292,14 +284,10 @@ public partial class DCM_NDAPI
     /// </summary>
     public int DeleteTask(string taskId)
     {
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         (task.Parent?.Children ?? _roots).Remove(task);
         return Ok;
@@ -314,14 +302,10 @@ public partial class DCM_NDAPI
     {
         freeShapes = new List<List<Point>>();
         features = new List<FeatureData>();
-        if (!ModelIsActive)
+        int err = Find(taskId, out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskId);
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         if (task.BasisInputs == null)
         {
@@ -363,6 +347,16 @@ public partial class DCM_NDAPI
             }
         }
         return AllTasks().FirstOrDefault(task => task.Guid == guid);
+    }
+
+    /// <summary>
+    /// The task or folder with that GUID: NoActiveModel when no model is active, TaskNotFound when
+    /// there is none such, else Ok.
+    /// </summary>
+    private int Find(string taskId, out StoredTask task)
+    {
+        task = ModelIsActive ? FindTask(taskId) : null;
+        return !ModelIsActive ? NoActiveModel : task == null ? TaskNotFound : Ok;
     }
 
     private StoredTask FindFolder(int folderId)

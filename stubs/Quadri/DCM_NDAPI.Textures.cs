@@ -21,14 +21,10 @@ public partial class DCM_NDAPI
     {
         taskGuid = Guid.Empty;
         textureUris = new Dictionary<string, string>();
-        if (!ModelIsActive)
+        int err = Find(parentGuid.ToString(), out StoredTask parent);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask parent = FindTask(parentGuid.ToString());
-        if (parent == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         if (textureFiles == null || textureFiles.Count == 0 || !textureFiles.All(File.Exists))
         {
@@ -76,14 +72,10 @@ public partial class DCM_NDAPI
     public int GetTextureUris(Guid taskGuid, List<string> textureFiles, out Dictionary<string, string> textureUris)
     {
         textureUris = new Dictionary<string, string>();
-        if (!ModelIsActive)
+        int err = Find(taskGuid.ToString(), out StoredTask task);
+        if (err != Ok)
         {
-            return NoActiveModel;
-        }
-        StoredTask task = FindTask(taskGuid.ToString());
-        if (task == null)
-        {
-            return TaskNotFound;
+            return err;
         }
         Dictionary<string, string> copies = TextureCopies(task);
         if (task.Kind != TaskType.TaskType_Type.TT_TEXTURE || textureFiles == null || !textureFiles.All(file => copies.ContainsKey(Path.GetFileName(file))))
