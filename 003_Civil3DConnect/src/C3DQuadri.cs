@@ -7,13 +7,12 @@ namespace Civil3DConnect
 {
     /// <summary>
     /// Started once when the plug-in loads. It builds the container and keeps one lifetime scope
-    /// and one manager for the session, so the selected task and settings last across commands;
-    /// each command hands its job to that manager.
+    /// for the session, which holds one manager (registered per scope), so the selected task and
+    /// settings last across commands; each command hands its job to that manager.
     /// </summary>
     public class C3DQuadri
     {
         private readonly ILifetimeScope _scope;
-        private ICivil3dEntitiesManager _manager;
 
         private C3DQuadri(ILifetimeScope scope)
         {
@@ -50,15 +49,15 @@ namespace Civil3DConnect
         public void QuadriEnableLegacy() => this.Run(manager => manager.LegacySelectTask());
 
         /// <summary>
-        /// The manager is resolved on the first command, since its constructor loads the settings.
-        /// A failure is logged, so that it does not reach the host program.
+        /// The scope makes the manager on the first command, since its constructor loads the
+        /// settings, and gives the same one after. A failure is logged, so that it does not reach
+        /// the host program.
         /// </summary>
         private void Run(Action<ICivil3dEntitiesManager> job)
         {
             try
             {
-                this._manager ??= this._scope.Resolve<ICivil3dEntitiesManager>();
-                job(this._manager);
+                job(this._scope.Resolve<ICivil3dEntitiesManager>());
             }
             catch (Exception ex)
             {
