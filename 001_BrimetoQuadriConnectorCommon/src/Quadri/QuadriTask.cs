@@ -145,7 +145,7 @@ namespace Brimeto.Quadri.ConnectorCommon.Quadri {
     /// A null task hashes to zero.
     /// </summary>
     public override int GetHashCode() {
-      return _task == null ? 0 : _task.GetHashCode();
+      return _task == null ? 0 : _task.GUID.GetHashCode();
     }
 
     public override bool Equals(object obj) {
@@ -160,8 +160,8 @@ namespace Brimeto.Quadri.ConnectorCommon.Quadri {
       }
 
 
-      // Equality goes by GUID, but GetHashCode uses the backing task's hash. Two wrappers around
-      // different task objects with the same GUID compare equal yet may hash differently.
+      // Equality goes by GUID, and GetHashCode uses the GUID's hash too. Two wrappers around
+      // different task objects with the same GUID compare equal and hash the same.
       return GUID.Equals(((QuadriTask)obj).GUID);
     }
   }
