@@ -34,7 +34,7 @@ namespace Cyvovo.Novapoint.Service.Commands
         }
 
         /// <summary>
-        /// Never initialised here, so Encode and Decode need Filter set beforehand or they throw.
+        /// Never initialised here, so Encode needs Filter set beforehand or it throws.
         /// </summary>
         public List<String> Filter { get; set; }
 
@@ -66,6 +66,8 @@ namespace Cyvovo.Novapoint.Service.Commands
             int count;
             stream.Read(out count);
             // Cleared before the read so a reused instance holds only the decoded entries.
+            if (Filter == null)
+                Filter = new List<String>();
             Filter.Clear();
             for (var i = 0; i < count; ++i)
             {
