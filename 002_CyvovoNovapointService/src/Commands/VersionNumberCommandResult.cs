@@ -42,9 +42,11 @@ namespace Cyvovo.Novapoint.Service.Commands
             stream.Read(out build);
             stream.Read(out revision);
             stream.Read(out errorcode);
-            // The Version constructor throws ArgumentOutOfRangeException if any decoded part is
-            // negative.
-            MainApplicationVersion = new Version(major, minor, build, revision);
+            // A negative build or revision means that part was not set; the Version constructor
+            // throws ArgumentOutOfRangeException if any other decoded part is negative.
+            MainApplicationVersion = build < 0 ? new Version(major, minor)
+                : revision < 0 ? new Version(major, minor, build)
+                : new Version(major, minor, build, revision);
             ErrorCode = errorcode;
         }
 
