@@ -18,16 +18,17 @@ namespace Cyvovo.Novapoint.Service.Geometry
 		}
 		
 		/// <summary>
-		/// Counts only the version-dependent texture and colour fields; the texture presence flag
+		/// Counts only the texture and the version-dependent colour field; the texture presence flag
 		/// and the base geometry fields are not included here, so callers must add them.
 		/// </summary>
 		public override int StreamSize
 		{
 			get {
 				var size = 0;
+				if (m_texture != null)
+					size += m_texture.StreamSize;
 				if (NovapointCommandBase.RemoteDllVersion >= new System.Version(1,10))
 				{
-					size += m_texture.StreamSize;
 					size += sizeof(int);
 				}
 
