@@ -365,10 +365,9 @@ namespace Cyvovo.Novapoint.Service.Streaming
                 for (int i = 0; i < strListCount; i++)
                 {
                     string name, value;
-                    // Always decodes as UTF-16, whatever encoding was passed in, so only lists
-                    // written with Encoding.Unicode read back correctly.
-                    Read(out name);
-                    Read(out value);
+                    // Decodes with the encoding passed in, which must match the one used to write.
+                    Read(out name, encoding);
+                    Read(out value, encoding);
                     nameValueList.Add(new KeyValuePair<string, string>(name, value));
                 }
             }
