@@ -89,10 +89,10 @@ namespace Civil3DConnect
                 {
                     AcadMultiSurface mmSurface = new AcadMultiSurface(ent, multiSurface, sCogoPointName, "CogoPointMultiFace", ent.Layer);
                     mmSurface.c3dHandle = ent.Handle;
-                    // A cogo point uses its bare handle as feature id; other entities get a suffix
-                    // with the index so ids from one handle stay apart.
+                    // A cogo point gets a suffix by feature kind, as the point itself holds the bare
+                    // handle; other entities get a suffix with the index so ids from one handle stay apart.
                     if (ent is CogoPoint)
-                        mmSurface.c3dFeatureId = mmSurface.c3dHandle.Value.ToString();
+                        mmSurface.c3dFeatureId = mmSurface.c3dHandle.Value.ToString() + "_CogoPointMultiFace";
                     else
                         mmSurface.c3dFeatureId = mmSurface.c3dHandle.Value.ToString() + ("_Cogopoint_" + entIndex);                        // Civil3D objects (Like CogoPoint) may contain multi solid boundaries when do ent.Explode()
 
@@ -107,7 +107,7 @@ namespace Civil3DConnect
                     AcadBodyAndSolid so = new AcadBodyAndSolid(ent, solidBoundedSolid, sCogoPointName, "CogoPointSolid", ent.Layer);
                     so.c3dHandle = ent.Handle;
                     if (ent is CogoPoint)
-                        so.c3dFeatureId = so.c3dHandle.Value.ToString();
+                        so.c3dFeatureId = so.c3dHandle.Value.ToString() + "_CogoPointSolid";
                     else
                         so.c3dFeatureId = so.c3dHandle.Value.ToString() + ("_Cogopoint_" + entIndex);  // Civil3D objects (Like CogoPoint) may contain multi solid boundaries when do ent.Explode()
 
