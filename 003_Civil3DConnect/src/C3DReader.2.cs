@@ -233,6 +233,7 @@ namespace Civil3DConnect
 				catch (Autodesk.AutoCAD.Runtime.Exception ex)
 				{
 					string str = ex.Message;
+					Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nAn error occurred when importing data: {0}\n", str);
 				}
 			}
 		}
@@ -320,9 +321,14 @@ namespace Civil3DConnect
                                             if (!dctObjId.ContainsKey(sessionId))
                                             {
                                                 dctObjId.Add(sessionId, sessionId);
-                                                // A handle part that is not numeric throws here, and
-                                                // the catch below queues that id for deletion.
-                                                Int64 strSessionId = Convert.ToInt64(sessionId);
+                                                // A handle part that is not numeric queues that id
+                                                // for deletion.
+                                                Int64 strSessionId;
+                                                if (!Int64.TryParse(sessionId, out strSessionId))
+                                                {
+                                                    listRealWordToDelete.Add(item.Value);
+                                                    continue;
+                                                }
                                                 if (strSessionId == 0)
                                                 {
                                                     continue;
@@ -448,8 +454,8 @@ namespace Civil3DConnect
                                     pm.MeterProgress();
                                     System.Windows.Forms.Application.DoEvents();
                                     // For an erased object, its own feature is removed. If it was
-                                    // a corridor, every task id that contains the corridor's
-                                    // handle string is removed too.
+                                    // a corridor, every task id whose first '-' segment is the
+                                    // corridor's handle string is removed too.
                                     if (oId.IsErased)
                                     {
                                         if (dctObjIdRW.ContainsKey(oId.ToString()))
@@ -465,7 +471,7 @@ namespace Civil3DConnect
                                         {
                                             foreach (KeyValuePair<string, string> pair in listPair)
                                             {
-                                                if (pair.Value.Contains(strCorridorId))
+                                                if (pair.Value == strCorridorId || pair.Value.StartsWith(strCorridorId + "-"))
                                                     listRealWordToDelete.Add(pair.Value);
                                             }
                                         }
