@@ -145,7 +145,7 @@ namespace Civil3DConnect
                                     // further down re-sends cogo points in exploded form.
                                     if (strKeyExit.Contains('_'))
                                     {
-                                        listRemove.Add(strKeyExit);
+                                        listRemove.Add(pair.Key);
                                         ExplodeCogoPointBlock = true;
                                         continue;
                                     }
@@ -295,8 +295,8 @@ namespace Civil3DConnect
                                         {
                                             foreach (KeyValuePair<string, string> pair in dicFeature)
                                             {
-                                                if (pair.Value.Contains(strid1))
-                                                    listRemove.Add(pair.Value);
+                                                if (pair.Value.Split('-')[0] == strid1)
+                                                    listRemove.Add(pair.Key);
                                             }
                                         }
                                         continue;
@@ -329,7 +329,7 @@ namespace Civil3DConnect
                                         {
 
 
-                                            if (rm.Value.IndexOf(strcorridor) > 0)
+                                            if (rm.Value.IndexOf(strcorridor) > 0 && rm.Value.Split('-')[0] == ent.Handle.Value.ToString())
                                             {
                                                 string[] fullname = rm.Value.Split('-');
                                                 // int.Parse throws if the last dash-separated part
