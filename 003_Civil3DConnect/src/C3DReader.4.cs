@@ -61,7 +61,7 @@ namespace Civil3DConnect
 							Baseline baseline = corridor.Baselines[0];
 							if (!baseline.IsFeatureLineBased())
 							{
-								if (baseline.ProfileId != null)
+								if (!baseline.ProfileId.IsNull)
 								{
 									Profile profile = tr.GetObject(baseline.ProfileId, OpenMode.ForRead) as Profile;
 									// A finished-grade profile is tagged with its own handle. Any
@@ -121,7 +121,7 @@ namespace Civil3DConnect
 						{
 							if (!oBaseline.IsFeatureLineBased())
 							{
-								if (oBaseline.ProfileId != null)
+								if (!oBaseline.ProfileId.IsNull)
 								{
 									Profile profile = tr.GetObject(oBaseline.ProfileId, OpenMode.ForRead) as Profile;
 									if (profile.ProfileType == ProfileType.FG)
