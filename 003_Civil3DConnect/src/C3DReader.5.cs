@@ -106,27 +106,26 @@ namespace Civil3DConnect
                                             double thetarotation = 2 * Math.PI / numberofsegments;
                                             // it is a standalone alignment circle
                                             double xar1, yar1, xar2, yar2;
-                                            // The centre is placed one radius in negative X from
-                                            // the end point, so the first segment starts at angle
-                                            // 0 back on that point; e.g. end point (10, 5) with
-                                            // radius 2 gives centre (8, 5).
-                                            double cx = arc.EndPoint.X - arc.Radius;
-                                            double cy = arc.EndPoint.Y;
-                                            // Stations are spread evenly from 0; with EndStation
-                                            // 300 the three parts cover 0-100, 100-200 and
-                                            // 200-300.
-                                            double sta1 = arc.EndStation / numberofsegments;
+                                            // The arc's own centre is used, and the first segment
+                                            // starts at the angle of the start point around it.
+                                            double cx = arc.CenterPoint.X;
+                                            double cy = arc.CenterPoint.Y;
+                                            double a0 = Math.Atan2(arc.StartPoint.Y - cy, arc.StartPoint.X - cx);
+                                            // Stations are spread evenly from StartStation to
+                                            // EndStation; with 0 and 300 the three parts cover
+                                            // 0-100, 100-200 and 200-300.
+                                            double sta1 = (arc.EndStation - arc.StartStation) / numberofsegments;
                                             for (int i = 0; i < numberofsegments; i++)
                                             {
                                                 var Hor = new HorizontalAlignmentElement();
                                                 Hor.ElementNo = (int)horCount++;
-                                                xar1 = arc.Radius * Math.Cos(thetarotation * i);
-                                                yar1 = arc.Radius * Math.Sin(thetarotation * i);
-                                                xar2 = arc.Radius * Math.Cos(thetarotation * (i + 1));
-                                                yar2 = arc.Radius * Math.Sin(thetarotation * (i + 1));
+                                                xar1 = arc.Radius * Math.Cos(a0 + thetarotation * i);
+                                                yar1 = arc.Radius * Math.Sin(a0 + thetarotation * i);
+                                                xar2 = arc.Radius * Math.Cos(a0 + thetarotation * (i + 1));
+                                                yar2 = arc.Radius * Math.Sin(a0 + thetarotation * (i + 1));
                                                 Hor.StartX = cx + xar1;
                                                 Hor.StartY = cy + yar1;
-                                                Hor.FromStation = sta1 * i;
+                                                Hor.FromStation = arc.StartStation + sta1 * i;
                                                 // Radius is negated for every part, fixing one
                                                 // turning direction for the circle regardless of the
                                                 // arc's own direction.
@@ -134,7 +133,7 @@ namespace Civil3DConnect
                                                 Hor.ToRadius = -arc.Radius;
                                                 Hor.EndX = cx + xar2;
                                                 Hor.EndY = cy + yar2;
-                                                Hor.ToStation = sta1 * (i + 1);
+                                                Hor.ToStation = arc.StartStation + sta1 * (i + 1);
                                                 dcAlign.HorizontalSegments.Add(Hor);
                                             }
                                         }

@@ -107,6 +107,19 @@ public class AlignmentArc : AlignmentCurve
     public Point2d EndPoint => End;
     public double Radius { get; set; }
     public bool Clockwise { get; set; }
+    // On the chord's perpendicular bisector, right of the chord when clockwise; a full circle (start on end) is
+    // taken to leave its start heading east.
+    public Point2d CenterPoint
+    {
+        get
+        {
+            var half = Start.GetDistanceTo(End) / 2;
+            double dx = 1, dy = 0;
+            if (half > 0) { dx = (End.X - Start.X) / (2 * half); dy = (End.Y - Start.Y) / (2 * half); }
+            var h = Math.Sqrt(Math.Max(0, Radius * Radius - half * half)) * (Clockwise ? -1 : 1);
+            return new Point2d((Start.X + End.X) / 2 - dy * h, (Start.Y + End.Y) / 2 + dx * h);
+        }
+    }
     internal override double Length => Start.IsEqualTo(End) ? 2 * Math.PI * Radius : 2 * Radius * Math.Asin(Math.Min(1, Start.GetDistanceTo(End) / (2 * Radius)));
 }
 
