@@ -58,11 +58,12 @@ namespace Civil3DConnect
                             {
                                 // An out-of-date surface is rebuilt first so that the triangles
                                 // read below are current. If the rebuild throws, the message is
-                                // recorded and reading continues with the surface as it stands.
+                                // recorded and the surface is skipped.
                                 if (dynSurface.IsOutOfDate)
                                 {
                                     try
                                     {
+                                        dynSurface.UpgradeOpen();
                                         dynSurface.Rebuild();
                                     }
                                     catch
@@ -72,6 +73,7 @@ namespace Civil3DConnect
                                         // the same kind produce a single line. The "no input data"
                                         // messages are added without this check.
                                         if (!listMsg.Contains(msgError)) listMsg.Add(msgError);
+                                        continue;
                                     }
                                 }
                                 TinSurface tiinsurface = (TinSurface)dynSurface;
