@@ -244,7 +244,7 @@ namespace Civil3DConnect
 									match.Add(new KeyValuePair<string, string>("__ALIGNMENTMAPPING__", strMapping));
 
 
-									ok = DCM_NDAPI.Instance.SetFeature(out_taskGUID, out_TempDB, ref match, d_fline.data, d_fline.c3dHandle.Value.ToString() + "-corridor-fl-" + Convert.ToString(v++));
+									ok = DCM_NDAPI.Instance.SetFeature(out_taskGUID, out_TempDB, ref match, d_fline.data, d_fline.c3dFeatureId);
 									poly.Vertices.Clear();
 								}
 
@@ -263,7 +263,7 @@ namespace Civil3DConnect
 									match.Add(new KeyValuePair<string, string>("__ALIGNMENTMAPPING__", strMapping));
 
 
-									ok = DCM_NDAPI.Instance.SetFeature(out_taskGUID, out_TempDB, ref match, fl_corri.data, fl_corri.c3dHandle.Value.ToString() + "-corridor-fl-" + Convert.ToString(v++));
+									ok = DCM_NDAPI.Instance.SetFeature(out_taskGUID, out_TempDB, ref match, fl_corri.data, fl_corri.c3dFeatureId);
 								poly.Vertices.Clear();
 							}
 							codeId++;
