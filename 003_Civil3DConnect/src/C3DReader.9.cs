@@ -75,38 +75,38 @@ namespace Civil3DConnect
                                 {
                                     double nb_Ent = 3;
                                     // With three pieces each arc spans 2π/3 rad (120°), and each
-                                    // piece gets a third of EndStation. For example, EndStation
-                                    // 300 gives station ranges 0–100, 100–200 and 200–300.
+                                    // piece gets a third of the arc's station range. For example,
+                                    // stations 0 to 300 give ranges 0–100, 100–200 and 200–300.
                                     double angle = (2 * Math.PI) / nb_Ent;
                                     double firstX, firstY, secondX, secondY;
-                                    // The centre is taken one radius in -X from the end point, so
-                                    // the piece at k = 0 starts at the end point itself (angle 0
-                                    // puts it at centre + radius on X). For example, end point
-                                    // (10, 5) with radius 4 gives centre (6, 5).
-                                    double x = tent.EndPoint.X - (tent.Radius);
-                                    double y = tent.EndPoint.Y;
-                                    double delta = tent.EndStation / nb_Ent;
+                                    // The centre is the arc's own centre, and the piece at k = 0
+                                    // starts at the arc's start point.
+                                    double x = tent.CenterPoint.X;
+                                    double y = tent.CenterPoint.Y;
+                                    double start = Math.Atan2(tent.StartPoint.Y - y, tent.StartPoint.X - x);
+                                    double turn = tent.Clockwise ? -angle : angle;
+                                    double delta = (tent.EndStation - tent.StartStation) / nb_Ent;
                                     for (int k = 0; k < nb_Ent; k++)
                                     {
                                         Cyvovo.Novapoint.Service.HorizontalAlignmentElement element = new Cyvovo.Novapoint.Service.HorizontalAlignmentElement();
                                         element.ElementNo = i++;
-                                        firstX = tent.Radius * Math.Cos(angle * k);
-                                        firstY = tent.Radius * Math.Sin(angle * k);
-                                        secondX = tent.Radius * Math.Cos(angle * (k+1));
-                                        secondY = tent.Radius * Math.Sin(angle * (k+1));
+                                        firstX = tent.Radius * Math.Cos(start + turn * k);
+                                        firstY = tent.Radius * Math.Sin(start + turn * k);
+                                        secondX = tent.Radius * Math.Cos(start + turn * (k+1));
+                                        secondY = tent.Radius * Math.Sin(start + turn * (k+1));
                                         element.StartX = x + firstX;
                                         element.StartY = y + firstY;
-                                        // The stations here start at 0 and do not use the arc's
-                                        // StartStation, so the pieces cover 0 to EndStation.
-                                        element.FromStation = delta * k;
-                                        // The radius on these pieces is always stored with a
-                                        // negative sign, while the centre choice and the rising
-                                        // angles run counter-clockwise.
-                                        element.FromRadius = -tent.Radius;
-                                        element.ToRadius = -tent.Radius;
+                                        // The stations start at the arc's StartStation, so the
+                                        // pieces cover StartStation to EndStation.
+                                        element.FromStation = tent.StartStation + delta * k;
+                                        // The radius is stored negative for counter-clockwise
+                                        // pieces and positive for clockwise ones, and the angles
+                                        // turn the same way as the arc.
+                                        element.FromRadius = tent.Clockwise ? tent.Radius : -tent.Radius;
+                                        element.ToRadius = tent.Clockwise ? tent.Radius : -tent.Radius;
                                         element.EndX = x + secondX;
                                         element.EndY = y + secondY;
-                                        element.ToStation = delta * (k+1);
+                                        element.ToStation = tent.StartStation + delta * (k+1);
                                         design.HorizontalSegments.Add(element);
                                     }
                                 }
@@ -386,10 +386,11 @@ namespace Civil3DConnect
                 listAlignmentCreated.Add(profil.Handle.Value);
             }
 
-            // This fallback runs only when no FG profile was sent now or before. It sends the
+            // This fallback runs only when no FG profile was sent now or before, and not for an
+            // alignment already sent. It sends the
             // horizontal geometry alone, keyed by the alignment handle. If design.VerticalSegments
             // was never filled, it stays empty.
-            if (!profileAltAdded)
+            if (!profileAltAdded && !listAlignmentCreated.Contains(align.Handle.Value))
             {
                 // An alignment whose chain produced no segments is not sent at all and is not
                 // recorded, so it is tried again on the next call.
