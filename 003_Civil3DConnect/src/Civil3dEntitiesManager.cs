@@ -158,6 +158,7 @@ namespace Civil3DConnect
                 }
 
                 this._selectedTask = newTask;
+                this._selectedTaskIsLegacy = false;
                 // A newly created task starts with no shared objects, so any selection belonging
                 // to the previous task is dropped.
                 this._selectionHandler.Clear();
@@ -314,6 +315,8 @@ namespace Civil3DConnect
                 {
                     return;
                 }
+
+                this._selectedTaskIsLegacy = false;
 
                 // Choosing the same task again keeps the current summary form and object
                 // selection.
