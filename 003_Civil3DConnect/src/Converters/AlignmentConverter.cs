@@ -219,10 +219,10 @@ namespace Civil3DConnect.Converters
                                         cp = ((AlignmentArc)first).EndPoint;
                                         cp = cp.ScaleBy(scale, Point2d.Origin);
                                         double cy = cp.Y;
-                                        // EndStation is split into three equal station ranges.
-                                        // With EndStation 300 and scale 1, the pieces run 0–100,
+                                        // The arc's station range is split into three equal station ranges.
+                                        // With stations 0 to 300 and scale 1, the pieces run 0–100,
                                         // 100–200 and 200–300.
-                                        var length = ((AlignmentArc)first).EndStation / 3 * scale;
+                                        var length = (((AlignmentArc)first).EndStation - ((AlignmentArc)first).StartStation) / 3 * scale;
                                         for (int i = 0; i < 3; i++)
                                         {
                                             var hseg = new HorizontalAlignmentElement
@@ -237,7 +237,7 @@ namespace Civil3DConnect.Converters
 
                                             hseg.StartX = (cx + sx);
                                             hseg.StartY = (cy + sy);
-                                            hseg.FromStation = length * i;
+                                            hseg.FromStation = ((AlignmentArc)first).StartStation * scale + length * i;
                                             // The radius is written negative on both ends because
                                             // the points are generated counter-clockwise, and the
                                             // import side reads a positive FromRadius as
@@ -247,7 +247,7 @@ namespace Civil3DConnect.Converters
                                             hseg.ToRadius = -((AlignmentArc)first).Radius * scale;
                                             hseg.EndX = (cx + ex);
                                             hseg.EndY = (cy + ey);
-                                            hseg.ToStation = length * (i + 1);
+                                            hseg.ToStation = ((AlignmentArc)first).StartStation * scale + length * (i + 1);
 
                                             designCurve.HorizontalSegments.Add(hseg);
 
@@ -989,8 +989,8 @@ namespace Civil3DConnect.Converters
                         for (int i = 0; i < spirals.Count; i++)
                         {
                             var spiral = spirals[i];
-                            spiral.PrevId = idHashes[spiral.Index - 1];
-                            spiral.NextId = idHashes[spiral.Index + 1];
+                            spiral.PrevId = idHashes.TryGetValue(spiral.Index - 1, out var prevEntId) ? prevEntId : 0;
+                            spiral.NextId = idHashes.TryGetValue(spiral.Index + 1, out var nextEntId) ? nextEntId : 0;
                             // The spiral is clockwise only when both radii are non-negative.
                             var isClockwise = spiral.StartRadius >= 0 && spiral.EndRadius >= 0 ? true : false;
                             AlignmentEntity sltAlignEnt = null;
@@ -1010,7 +1010,7 @@ namespace Civil3DConnect.Converters
                             }
 
 
-                            if (spiral.SCType == SpiralCurveType.AsymmetryMultiCompoundTransition)
+                            if (spiral.NextId == 0 || spiral.SCType == SpiralCurveType.AsymmetryMultiCompoundTransition && spiral.PrevId != 0)
                             {
                                 sltAlignEnt = alignmentEntityCollection.AddFloatSpiral(spiral.PrevId, Math.Abs(spiral.EndRadius),
                                   spiral.Length, isClockwise, spiral.SType);
