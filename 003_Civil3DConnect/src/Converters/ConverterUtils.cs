@@ -100,8 +100,8 @@ internal partial class ConverterUtils
 					session,
 					null
 				);
-				// A null result is not skipped here; the loop below dereferences it.
-				if (convertedFeatures != null && convertedFeatures.Count() == 0)
+				// A null or empty result is skipped here.
+				if (convertedFeatures == null || convertedFeatures.Count() == 0)
 				{
 					continue;
 				}
