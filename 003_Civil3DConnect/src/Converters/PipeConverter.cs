@@ -7,6 +7,7 @@ using Civil3DConnect.Proxies;
 using Novapoint.Service.TaskConnector;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using ApplicationServices = Autodesk.AutoCAD.ApplicationServices;
@@ -283,9 +284,10 @@ namespace Civil3DConnect.Converters
             // drawing has no list of that name, the first parts list in the set is used instead.
             network.PartsListId = (partsLists.Contains(listName)) ? partsLists[listName] : partsLists[0];
             PartsList? partList = ts.GetObject(network.PartsListId, OpenMode.ForRead) as PartsList;
-            // The family and size ids are cached on the converter after the first lookup. Every
-            // later pipe reuses them and skips the material and diameter matching, even when its
-            // attributes differ.
+            // The family and size ids are looked up again for every pipe, so each pipe follows its
+            // own material, diameter and parts list.
+            m_FamilyId = ObjectId.Null;
+            m_SizeId = ObjectId.Null;
             if (m_FamilyId == ObjectId.Null || m_SizeId == ObjectId.Null)
             {
                 if (!GetFamilyIdAndSizeId(ts, partList, feature))
@@ -365,10 +367,10 @@ namespace Civil3DConnect.Converters
                 string keyLower = pair.Key.ToLower();
                 if (keyLower.Contains(m_InnerDiameterGPN.ToLower()) || keyLower.Contains(m_SegmentDiameterGPN.ToLower()) || keyLower.Contains(m_ElementDiameterGPN.ToLower()))
                 {
-                    // Keeps only the digit characters and multiplies by ten, so "Ø 250 mm" gives
-                    // 250 and then 2500. A decimal value loses its separator: "25.0" becomes 250
-                    // and then 2500. If nothing parses, the diameter ends up 0.
-                    double.TryParse(string.Join("", pair.Value.ToCharArray().Where(char.IsDigit)), out iPipeD);
+                    // Keeps only the digit characters and the decimal separator and multiplies by
+                    // ten, so "Ø 250 mm" gives 250 and then 2500, and "25.5" gives 255. If nothing
+                    // parses, the diameter ends up 0.
+                    double.TryParse(string.Join("", pair.Value.Replace(',', '.').ToCharArray().Where(c => char.IsDigit(c) || c == '.')), NumberStyles.Float, CultureInfo.InvariantCulture, out iPipeD);
                     iPipeD *= 10;
                 }
 
@@ -471,12 +473,10 @@ namespace Civil3DConnect.Converters
                 }
             }
 
-            partFamily.AddPartSize(pSizeData);
+            var addedSizeId = partFamily.AddPartSize(pSizeData);
             m_FamilyId = partFamily.Id;
-            // AddPartSize appends the new size, so the last index holds the size just built from
-            // pSizeData. If an equal size already existed, that index may point at a different
-            // entry.
-            m_SizeId = partFamily[partFamily.PartSizeCount - 1];
+            // AddPartSize returns the id of the size for pSizeData, so no index is relied on.
+            m_SizeId = addedSizeId;
 
             return true;
         }

@@ -231,10 +231,12 @@ public class PartFamily : DBObject
     public int PartSizeCount => Sizes.Count;
     public ObjectId this[int index] => Sizes[index];
 
-    public void AddPartSize(SizeFilterRecord record)
+    public ObjectId AddPartSize(SizeFilterRecord record)
     {
         var values = Enumerable.Range(0, record.ParamCount).Select(i => record[i].Value).ToArray();
-        Sizes.Add(Store.Add(Database, new PartSize { Name = Name + " " + string.Join(" ", values) }));
+        var id = Store.Add(Database, new PartSize { Name = Name + " " + string.Join(" ", values) });
+        Sizes.Add(id);
+        return id;
     }
 }
 
