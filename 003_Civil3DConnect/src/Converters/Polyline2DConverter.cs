@@ -75,9 +75,10 @@ namespace Civil3DConnect.Converters
                 Attributes = attributes
             };
 
-            // The feature is sent to the service before it is added to the returned list. An
-            // exception here returns nothing.
-            _quadriCommunication.CreateFeature(session, task, feature);
+            // With a task, the feature is sent to the service before it is added to the returned
+            // list. An exception here returns nothing.
+            if (task != null)
+                _quadriCommunication.CreateFeature(session, task, feature);
             features.Add(feature);
 
             return features;
