@@ -256,9 +256,9 @@ namespace Civil3DConnect.Converters
                                 {
                                     var pvi = pviCollection[i];
                                     var seg = verSegments[i];
-                                    if (seg.Station > alignment.EndingStation)
+                                    if (seg.Station * scale > alignment.EndingStation)
                                     {
-                                        pvi.Station = alignment.EndingStation * scale;
+                                        pvi.Station = alignment.EndingStation;
                                     }
                                     else
                                     {
