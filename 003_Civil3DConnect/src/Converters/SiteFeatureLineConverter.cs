@@ -106,6 +106,7 @@ namespace Civil3DConnect.Converters
             // The name is made unique among existing feature lines before creation; when it is
             // taken, a variant with a "-" suffix is generated so that FeatureLine.Create does not
             // clash.
+            string requestedNameStr = featurelineNameStr;
             featurelineNameStr = DbUtils.GetUniqueName(RXObject.GetClass(typeof(FeatureLine)), featurelineNameStr, $"{featurelineNameStr}-");
 
             bool hierarchyParentSiteIsValid = true;
@@ -200,6 +201,7 @@ namespace Civil3DConnect.Converters
                         // Erasing before creation frees the name and external id so the new
                         // feature line can take them.
                         featureLine.Erase();
+                        featurelineNameStr = DbUtils.GetUniqueName(RXObject.GetClass(typeof(FeatureLine)), requestedNameStr, $"{requestedNameStr}-");
 
                         CreateFeatureline(cTs, pl, featureSiteId, externalId.ID, featurelineNameStr, taskGuid, scale, feature);
                     }
@@ -302,9 +304,8 @@ namespace Civil3DConnect.Converters
 
                         Point3d ptScaled = pt.ScaleBy(scale, Point3d.Origin);
 
-                        // The bulge is read at the scaled point, so the point passed to
-                        // GetBulgeAtPoint differs from the drawing point whenever scale is not 1.
-                        param[0] = ptScaled.ToArray();
+                        // The bulge is read at the drawing point, before scaling.
+                        param[0] = pt.ToArray();
                         double bulge = (double)dS.GetType().InvokeMember("GetBulgeAtPoint",
                             System.Reflection.BindingFlags.InvokeMethod, null, dS, param);
                         polyline.AppendVertex(ptScaled.X, ptScaled.Y, ptScaled.Z, bulge);
