@@ -351,6 +351,10 @@ namespace Civil3DConnect.Converters
             }
 
             var listObjects = CreateAutoCADObjects(feature.Geometry, scale);
+            if (listObjects == null)
+            {
+                return;
+            }
 
             var document = Application.DocumentManager.MdiActiveDocument;
             var externalIdManager = new ExternalIDManager();
