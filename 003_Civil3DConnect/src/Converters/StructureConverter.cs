@@ -385,8 +385,8 @@ namespace Civil3DConnect.Converters
         }
 
         /// <summary>
-        /// Fills m_FamilyId, m_SizeId and m_partFamilyDes. It returns false only for a missing or
-        /// empty parts list.
+        /// Fills m_FamilyId, m_SizeId and m_partFamilyDes. It returns false for a missing or
+        /// empty parts list, or one without any structure-domain family.
         /// </summary>
         private bool GetFamilyIdAndSizeId(Transaction ts, PartsList partsList, Feature feature)
         {
@@ -421,7 +421,7 @@ namespace Civil3DConnect.Converters
                         PartFamily partFamily = (PartFamily)ts.GetObject(familyId, OpenMode.ForRead);
                         // Case-insensitive substring match on the family description; the first
                         // match wins, and its first size is taken.
-                        if (partFamily.Description.ToLower().Contains(materialValve.ToLower()))
+                        if (partFamily.Domain == DomainType.Structure && partFamily.Description.ToLower().Contains(materialValve.ToLower()))
                         {
                             m_partFamilyDes = partFamily.Description;
                             m_FamilyId = familyId;
@@ -445,6 +445,10 @@ namespace Civil3DConnect.Converters
             {
                 // Get valid family Ids by StructureDomain:
                 ObjectIdCollection ids = partsList.GetPartFamilyIdsByDomain(DomainType.Structure);
+                if (ids.Count == 0)
+                {
+                    return false;
+                }
                 // First attemp, if the Pipe-network has any Structure part lists,
                 // we use the first one if it belongs to Structure domain:
                 m_FamilyId = ids[0];

@@ -223,7 +223,7 @@ internal class PartSize : DBObject
 
 public class PartFamily : DBObject
 {
-    internal DomainType Domain;
+    public DomainType Domain { get; internal set; }
     internal readonly List<SizeFilterField> Parameters = new();
     internal readonly List<ObjectId> Sizes = new();
     public string Name { get; set; }
