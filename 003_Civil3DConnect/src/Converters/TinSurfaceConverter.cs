@@ -610,7 +610,7 @@ namespace Civil3DConnect.Converters
                         // LandXML point records list northing before easting, so each vertex is
                         // written as Y then X then Z; swapping the order would mirror the imported
                         // surface across the diagonal.
-                        sw.WriteLine("<P id=\"" + (i + 1).ToString() + "\">" + (point.Y * scale).ToString() + " " + (point.X * scale).ToString() + " " + (point.Z * scale).ToString() + "</P>");
+                        sw.WriteLine("<P id=\"" + (i + 1).ToString() + "\">" + (point.Y * scale).ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + (point.X * scale).ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + (point.Z * scale).ToString(System.Globalization.CultureInfo.InvariantCulture) + "</P>");
                     }
                 }
                 finally
