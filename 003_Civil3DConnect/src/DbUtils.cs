@@ -75,9 +75,9 @@ namespace Civil3DConnect
         {
             using (OpenCloseTransaction ts = db.TransactionManager.StartOpenCloseTransaction())
             {
-                // The query is deferred, so ToList must run before the transaction is disposed;
+                // The query is deferred, so ToList must run before the commit closes the record;
                 // the class is matched exactly or by derivation.
-                var ids = ((BlockTableRecord)ts.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Where(id => id.ObjectClass.IsDerivedFrom(cls) || id.ObjectClass == cls);
+                var ids = ((BlockTableRecord)ts.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Where(id => id.ObjectClass.IsDerivedFrom(cls) || id.ObjectClass == cls).ToList();
                 ts.Commit();
 
                 return ids.ToList();
