@@ -145,9 +145,9 @@ namespace Civil3DConnect.Entities
 							{
 								output.ToRadius = 0;
 							}
-							// This parameter is not multiplied by scale, unlike the one in the
-							// sub-entity conversion.
-							output.Param = alignSpiral.A;
+							// This parameter is multiplied by scale, as in the sub-entity
+							// conversion.
+							output.Param = alignSpiral.A * scale;
 
 							// Negative Radius indicates clockwise arc (that is, turning to the left) 
 							if (alignSpiral.Direction == SpiralDirectionType.DirectionLeft)
@@ -239,7 +239,7 @@ namespace Civil3DConnect.Entities
 				case SweptShapeType.Circular:
 					{
 						var circleSurface = new NDAPI_BoundedSurface();
-						var outerRing = new NDAPI_Circle(0, 0, basePipe.OuterDiameterOrWidth / 2);
+						var outerRing = new NDAPI_Circle(0, 0, basePipe.OuterDiameterOrWidth / 2 * scale);
 						// A zero or near-zero outer diameter adds no shell here; the inner-only
 						// branch below then builds the ring from the inner diameter instead.
 						if (basePipe.OuterDiameterOrWidth > 1e-5)
@@ -251,25 +251,25 @@ namespace Civil3DConnect.Entities
 						if (basePipe.InnerDiameterOrWidth > 0 &&
 							basePipe.InnerDiameterOrWidth < basePipe.OuterDiameterOrWidth)
 						{
-							var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2);
+							var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2 * scale);
 							circleSurface.AddInnerRing(innerRing);
 						}
 						else if (basePipe.InnerDiameterOrWidth > 0 && basePipe.OuterDiameterOrWidth < 0.0001)
 						{
 							if (basePipe.WallThickness > 0.0001)
 							{
-								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2 + basePipe.WallThickness;
+								outerRing.Radius = (basePipe.InnerDiameterOrWidth / 2 + basePipe.WallThickness) * scale;
 								circleSurface.OuterRing = outerRing;
 								extrusionSolid.AddShell(circleSurface);
 
-								var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2);
+								var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2 * scale);
 								circleSurface.AddInnerRing(innerRing);
 							}
 							else
 							{
 								// Without a usable wall thickness the section becomes a solid disc
 								// of the inner radius, with no hole.
-								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2;
+								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2 * scale;
 								circleSurface.OuterRing = outerRing;
 								extrusionSolid.AddShell(circleSurface);
 							}
@@ -279,7 +279,7 @@ namespace Civil3DConnect.Entities
 				case SweptShapeType.Oval:
 					{
 						var ovalSurface = new NDAPI_BoundedSurface();
-						var outerRing = new NDAPI_Circle(0, 0, basePipe.OuterDiameterOrWidth / 2);
+						var outerRing = new NDAPI_Circle(0, 0, basePipe.OuterDiameterOrWidth / 2 * scale);
 						if (basePipe.OuterDiameterOrWidth > 0.0001)
 						{
 							ovalSurface.OuterRing = outerRing;
@@ -289,23 +289,23 @@ namespace Civil3DConnect.Entities
 						if (basePipe.InnerDiameterOrWidth > 0 &&
 							basePipe.InnerDiameterOrWidth < basePipe.OuterDiameterOrWidth)
 						{
-							var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2);
+							var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2 * scale);
 							ovalSurface.AddInnerRing(innerRing);
 						}
 						else if (basePipe.InnerDiameterOrWidth > 0 && basePipe.OuterDiameterOrWidth < 0.0001)
 						{
 							if (basePipe.WallThickness > 0.0001)
 							{
-								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2 + basePipe.WallThickness;
+								outerRing.Radius = (basePipe.InnerDiameterOrWidth / 2 + basePipe.WallThickness) * scale;
 								ovalSurface.OuterRing = outerRing;
 								extrusionSolid.AddShell(ovalSurface);
 
-								var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2);
+								var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2 * scale);
 								ovalSurface.AddInnerRing(innerRing);
 							}
 							else
 							{
-								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2;
+								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2 * scale;
 								ovalSurface.OuterRing = outerRing;
 								extrusionSolid.AddShell(ovalSurface);
 							}
@@ -315,7 +315,7 @@ namespace Civil3DConnect.Entities
 				case SweptShapeType.Semicircular:
 					{
 						var ovalSurface = new NDAPI_BoundedSurface();
-						var outerRing = new NDAPI_Circle(0, 0, basePipe.OuterDiameterOrWidth / 2);
+						var outerRing = new NDAPI_Circle(0, 0, basePipe.OuterDiameterOrWidth / 2 * scale);
 						if (basePipe.OuterDiameterOrWidth > 0.0001)
 						{
 							ovalSurface.OuterRing = outerRing;
@@ -325,22 +325,22 @@ namespace Civil3DConnect.Entities
 						if (basePipe.InnerDiameterOrWidth > 0 &&
 							basePipe.InnerDiameterOrWidth < basePipe.OuterDiameterOrWidth)
 						{
-							var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2);
+							var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2 * scale);
 							ovalSurface.AddInnerRing(innerRing);
 						}
 						else if (basePipe.InnerDiameterOrWidth > 0 && basePipe.OuterDiameterOrWidth < 0.0001)
 						{
 							if (basePipe.WallThickness > 0.0001)
 							{
-								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2 + basePipe.WallThickness;
+								outerRing.Radius = (basePipe.InnerDiameterOrWidth / 2 + basePipe.WallThickness) * scale;
 								ovalSurface.OuterRing = outerRing;
 								extrusionSolid.AddShell(ovalSurface);
-								var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2);
+								var innerRing = new NDAPI_Circle(0, 0, basePipe.InnerDiameterOrWidth / 2 * scale);
 								ovalSurface.AddInnerRing(innerRing);
 							}
 							else
 							{
-								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2;
+								outerRing.Radius = basePipe.InnerDiameterOrWidth / 2 * scale;
 								ovalSurface.OuterRing = outerRing;
 								extrusionSolid.AddShell(ovalSurface);
 							}
@@ -350,8 +350,7 @@ namespace Civil3DConnect.Entities
 				case SweptShapeType.Rectangular:
 					{
 						var squareSurface = new NDAPI_BoundedSurface();
-						// Rectangle corners are scaled here, while the circular rings above use
-						// unscaled diameters.
+						// Rectangle corners are scaled here, as are the circular rings above.
 						var outerRing = new NDAPI_Polyline();
 
 						if (basePipe.OuterDiameterOrWidth > 0.0001)
@@ -392,6 +391,7 @@ namespace Civil3DConnect.Entities
 						}
 						else if (basePipe.InnerDiameterOrWidth > 0 && basePipe.OuterDiameterOrWidth < 0.0001)
 						{
+							outerRing = new NDAPI_Polyline();
 							outerRing.IsClosed = true;
 							outerRing.AppendVertex(
 								-basePipe.InnerDiameterOrWidth * 0.5 * scale, -basePipe.InnerDiameterOrWidth * 0.5 * scale, 0, 0);
@@ -446,9 +446,9 @@ namespace Civil3DConnect.Entities
 			{
 				var point = new NDAPI_Point
 				{
-					X = structure.Location.X,
-					Y = structure.Location.Y,
-					Z = structure.Location.Z
+					X = structure.Location.X * scale,
+					Y = structure.Location.Y * scale,
+					Z = structure.Location.Z * scale
 				};
 				return new C3DObject(EntityProxy.ToProxy(structure), point, structure.Name,
 					structure.GetType().Name, structure.Layer);
@@ -458,9 +458,9 @@ namespace Civil3DConnect.Entities
 			{
 				var point = new NDAPI_Point
 				{
-					X = structure.Location.X,
-					Y = structure.Location.Y,
-					Z = structure.Location.Z
+					X = structure.Location.X * scale,
+					Y = structure.Location.Y * scale,
+					Z = structure.Location.Z * scale
 				};
 				return new C3DObject(EntityProxy.ToProxy(structure), point, structure.Name,
 					structure.GetType().Name, structure.Layer);
