@@ -170,10 +170,10 @@ namespace Civil3DConnect.Entities
                                     else if (nodes.Count == 4)
                                     {
                                         AddTriangle(nodes[0], nodes[1], nodes[2]);
-                                        // Quad elements are split into (0,1,2) and (0,3,2); the
-                                        // second triangle runs in the opposite direction to
-                                        // (0,2,3) used for polyface and face quads.
-                                        AddTriangle(nodes[0], nodes[3], nodes[2]);
+                                        // Quad elements are split into (0,1,2) and (0,2,3),
+                                        // matching the diagonal and direction used for
+                                        // polyface and face quads.
+                                        AddTriangle(nodes[0], nodes[2], nodes[3]);
                                     }
 
                                     nodes.Dispose();
@@ -359,7 +359,7 @@ namespace Civil3DConnect.Entities
                                     else if (nodes.Count == 4)
                                     {
                                         AddTriangle(nodes[0], nodes[1], nodes[2]);
-                                        AddTriangle(nodes[0], nodes[3], nodes[2]);
+                                        AddTriangle(nodes[0], nodes[2], nodes[3]);
                                     }
 
                                     nodes.Dispose();
