@@ -113,9 +113,9 @@ namespace Civil3DConnect.Entities
                                         // (1, 2, 0.05).
                                         Point3d p = pt.ScaleBy(_scale, Point3d.Origin); // apply scale-factor
 
-                                        // The bulge is looked up with the scaled point, not the
-                                        // point returned by GetPoints.
-                                        param[0] = p.ToArray();
+                                        // The bulge is looked up with the point returned by
+                                        // GetPoints, not the scaled point.
+                                        param[0] = pt.ToArray();
                                         double bulbe = (double)acadObject.GetType().InvokeMember("GetBulgeAtPoint", System.Reflection.BindingFlags.InvokeMethod, null, acadObject, param);
                                         pg1.AppendVertex(p.X, p.Y, p.Z, bulbe);
                                     }
@@ -166,9 +166,9 @@ namespace Civil3DConnect.Entities
                                     var p = point3D.ScaleBy(_scale, Point3d.Origin);
                                     var bulge = parcelPolyline.GetBulgeAt(i);
 
-                                    // The Z value here comes from the unscaled centroid, while X
-                                    // and Y are scaled.
-                                    outerRing.AppendVertex(p.X, p.Y, pt.Z, bulge); // pt.Z has the elevation value for the parcel.
+                                    // The Z value here comes from the centroid, scaled like X
+                                    // and Y.
+                                    outerRing.AppendVertex(p.X, p.Y, pt.Z * _scale, bulge); // pt.Z has the elevation value for the parcel.
                                 }
 
                                 C3DObject parcelContainer = new C3DObject(
