@@ -483,7 +483,7 @@ namespace Civil3DConnect.Entities
                 foreach (ObjectId alignId in alignmentIds)
                 {
                     // HashSet.Add returns true only the first time an id is added.
-                    bool alignmentUpdated = _alignmentUpdateIds.Add(alignId);
+                    bool alignmentUpdated = !_alignmentUpdateIds.Add(alignId);
 
                     //open alignment
                     var alignment = ts.GetObject(alignId, OpenMode.ForWrite) as Alignment;
@@ -570,11 +570,11 @@ namespace Civil3DConnect.Entities
                                 {
                                     var pvi = pvis[i];
                                     var vertElement = vertSegments[i];
-                                    // A station past the alignment end is clamped to EndingStation
-                                    // before scaling, so no PVI is placed beyond the alignment.
-                                    if (vertElement.Station > alignment.EndingStation)
+                                    // A scaled station past the alignment end is clamped to
+                                    // EndingStation, so no PVI is placed beyond the alignment.
+                                    if (vertElement.Station * _scale > alignment.EndingStation)
                                     {
-                                        pvi.Station = alignment.EndingStation * _scale;
+                                        pvi.Station = alignment.EndingStation;
                                     }
                                     else
                                     {
@@ -591,10 +591,11 @@ namespace Civil3DConnect.Entities
                                 //If the exported profiles do not matched with the current profiles of the alignment
                                 //in the document the profiles will be changed by delete and adding profiles
 
-                                for (var i = 1; i == pviCount - 1; i++)
+                                for (var i = pviCount - 2; i >= 1; i--)
                                 {
                                     pvis.RemoveAt(i);
                                 }
+                                pviCount = pvis.Count;
 
                                 //the first profile
                                 pvis[0].Station = vertSegments[0].Station * _scale;
@@ -608,16 +609,16 @@ namespace Civil3DConnect.Entities
 
                                 // The remaining segments are inserted as new PVIs. A zero radius
                                 // means a plain PVI with no vertical curve.
-                                for (int i = 1; i < vertSegments.Count - 2; i++)
+                                for (int i = 1; i < vertSegments.Count - 1; i++)
                                 {
                                     VerticalAlignmentPIElement vertElement = vertSegments[i];
                                     if (vertElement.Radius != 0)
                                     {
-                                        pvis.AddPVIArc(vertElement.Station, vertElement.Height, vertElement.Radius);
+                                        pvis.AddPVIArc(vertElement.Station * _scale, vertElement.Height * _scale, vertElement.Radius * _scale);
                                     }
                                     else
                                     {
-                                        pvis.AddPVI(vertElement.Station, vertElement.Height);
+                                        pvis.AddPVI(vertElement.Station * _scale, vertElement.Height * _scale);
                                     }
                                 }
                             }
