@@ -44,10 +44,10 @@ namespace Civil3DConnect.Entities
 				// previous element failed to add.
 				var lastEntityId = (alignmentEntityCollection.Count > 0) ? dicEntityIdOfEndPoint[alignmentEntityCollection.Count - 1] : 0;
 				// Element length comes from the station span, e.g. FromStation 120 and ToStation
-				// 170 give a length of 50, passed unscaled.
-				var tempLength = horizontalElement.ToStation - horizontalElement.FromStation;
-				// The spiral is sized by the radius change alone, e.g. radii 0 and 400 give 400.
-				var radiusDiff = Math.Abs(horizontalElement.ToRadius - horizontalElement.FromRadius);
+				// 170 give a length of 50, scaled to drawing units.
+				var tempLength = (horizontalElement.ToStation - horizontalElement.FromStation) * _scale;
+				// The spiral is sized by the radius change alone, e.g. radii 0 and 400 give 400 before scaling.
+				var radiusDiff = Math.Abs(horizontalElement.ToRadius - horizontalElement.FromRadius) * _scale;
 				// Radius growing along the element gives an in-curve, otherwise an out-curve;
 				// equal radii also yield OutCurve.
 				var direction = ((horizontalElement.ToRadius - horizontalElement.FromRadius) > 0) ? SpiralCurveType.InCurve : SpiralCurveType.OutCurve;
@@ -71,13 +71,22 @@ namespace Civil3DConnect.Entities
 						break;
 					case HorizontalAlignmentElement.ElementType.Curve:
 						// Arcs float on the previous entity, so a curve as the first element has
-						// no predecessor and uses EntityId 0.
+						// no predecessor and is placed as a fixed line.
 						var isClockWise = horizontalElement.FromRadius > 0;
-						// A positive FromRadius means clockwise; the sign sets only the direction
-						// and the magnitude is the radius.
-						var arc = alignmentEntityCollection.AddFloatingCurve(lastEntityId, Math.Abs(horizontalElement.FromRadius), tempLength, CurveParamType.CurveLength, isClockWise);
-						if (arc != null)
-							dicEntityIdOfEndPoint[alignmentEntityCollection.Count - 1] = arc.EntityId;
+						if (jx == 0)
+						{
+							var alignmentLine = alignmentEntityCollection.AddFixedLine(startPoint, endPoint);
+							if (alignmentLine != null)
+								dicEntityIdOfEndPoint[alignmentEntityCollection.Count - 1] = alignmentLine.EntityId;
+						}
+						else
+						{
+							// A positive FromRadius means clockwise; the sign sets only the direction
+							// and the magnitude is the radius.
+							var arc = alignmentEntityCollection.AddFloatingCurve(lastEntityId, Math.Abs(horizontalElement.FromRadius) * _scale, tempLength, CurveParamType.CurveLength, isClockWise);
+							if (arc != null)
+								dicEntityIdOfEndPoint[alignmentEntityCollection.Count - 1] = arc.EntityId;
+						}
 						break;
 					case HorizontalAlignmentElement.ElementType.Clothoid:
 						if (jx == 0)
