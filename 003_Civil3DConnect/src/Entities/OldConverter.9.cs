@@ -88,11 +88,13 @@ partial class OldConverter
                     foreach (Geometry geometry in distributedPointCollections.Geometries)
                     {
                         NDAPI_BoundedSurface geo = geometry as NDAPI_BoundedSurface;
+                        NDAPI_Polyline outerRing = geo?.OuterRing as NDAPI_Polyline;
+                        if (outerRing == null) { continue; }
 
                         // The vertices of every bounded surface in the feature go into one point
                         // list, so a feature with several surfaces gives a single closed polyline
                         // through all of their outer rings.
-                        foreach (PolylineVertex p in (geo.OuterRing as NDAPI_Polyline).Vertices)
+                        foreach (PolylineVertex p in outerRing.Vertices)
                         {
                             points3D.Add(new acGs.Point3d(p.X, p.Y, p.Z));
                         }
