@@ -51,6 +51,8 @@ namespace Civil3DConnect.Entities
             var editConversionRule = settings.LaunchConversionRuleEditor;
             var taskEntity = TaskConnectionManager.GetTaskByGUID(task.GUID);
             _outTaskGuid = task.GUID.ToString();
+            Session session = null;
+            ProgressMeter pm = null;
             try
             {
                 if (taskEntity == null)
@@ -58,7 +60,7 @@ namespace Civil3DConnect.Entities
                     return;
                 }
 
-                var session = new Session();
+                session = new Session();
                 if (!session.StartSession(taskEntity))
                 {
                     return;
@@ -91,7 +93,7 @@ namespace Civil3DConnect.Entities
                     ReadAlignments();
                     ReadSites();
                     // Write feature
-                    var pm = new ProgressMeter();
+                    pm = new ProgressMeter();
                     pm.Start("Import to DCM");
                     // The limit of 10 is a fixed step count, not the number of stages below, so
                     // the meter may stop before reaching full.
@@ -203,6 +205,7 @@ namespace Civil3DConnect.Entities
                     }
 
                     session.EndSession();
+                    session = null;
                     //set property active file
                     var filePath = doc1.Database.Filename;
                     // The source drawing's path and file name are recorded on the task after the
@@ -214,13 +217,18 @@ namespace Civil3DConnect.Entities
                 }
 
             }
-            catch (Autodesk.AutoCAD.Runtime.Exception)
+            catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {
+                pm?.Stop();
+                session?.Abort();
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage("\n" + ex.Message + "\n");
             }
         }
 
         public void ConvertToC3D(string dwgFileName)
         {
+            Session session = null;
+            ProgressMeter pm = null;
             try
             {
                 // Only tasks in the Civil 3D connector category are offered in the dialog.
@@ -249,7 +257,7 @@ namespace Civil3DConnect.Entities
                 // plain GUID string.
                 _outTaskGuid = DCM_NDAPI.EncodeBase64GUID(taskEntity.GUID.ToString());
 
-                var session = new Session();
+                session = new Session();
                 // The feature-to-handle map and the drawing units are read before the version
                 // check, so they are loaded even when no update follows.
                 GetListFeatureAndHandleID(taskEntity);
@@ -258,7 +266,7 @@ namespace Civil3DConnect.Entities
                 {
                     session.StartSession(taskEntity);
                     var edit = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-                    var pm = new ProgressMeter();
+                    pm = new ProgressMeter();
 
                     pm.Start("Update from DCM");
                     pm.SetLimit(10);
@@ -272,6 +280,7 @@ namespace Civil3DConnect.Entities
                     UpdateCorridors();
                     session.EndSession();
                     pm.Stop();
+                    pm = null;
                     edit.WriteMessage(Resources.Update_Task_From_DCM + " " + dlgSelectTask.SelectedTaskN.Name + Resources.Done);
                 }
 
@@ -279,6 +288,12 @@ namespace Civil3DConnect.Entities
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {
                 var message = ex.Message;
+                if (pm != null)
+                {
+                    pm.Stop();
+                    session.Abort();
+                }
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage("\n" + message + "\n");
             }
         }
         #endregion
@@ -619,8 +634,9 @@ namespace Civil3DConnect.Entities
                 pm.Stop();
                 edit.WriteMessage(Resources.Import_Task + task.Name + Resources.Done);
             }
-            catch (Autodesk.AutoCAD.Runtime.Exception)
+            catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage("\n" + ex.Message + "\n");
             }
         }
     }
