@@ -118,7 +118,7 @@ namespace Civil3DConnect
                 string orgKey = keypair.Key.Length > maxLength ? keypair.Key.Substring(0, maxLength) : keypair.Key;
 
                 // Check value
-                string[] parts = (keypair.Value ?? "").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] parts = (keypair.Value ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // Add to list
                 List<string> valueList = new List<string>();
