@@ -28,6 +28,8 @@ namespace Civil3DConnect.Logging
         /// </summary>
         public static void RenewProcessSessionId() => ProcessSessionId = Guid.NewGuid().ToString();
 
+        public JsonLayout() { IgnoresException = false; }
+
         public override void ActivateOptions() { }
 
         public override void Format(TextWriter writer, LoggingEvent e)
