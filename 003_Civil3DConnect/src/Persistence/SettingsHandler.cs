@@ -50,7 +50,8 @@ namespace Civil3DConnect.Persistence
         {
             var path = SettingsPath();
             _logger.Log("Saving settings...", LogEntryType.Debug, null);
-            // The folder must exist for the write to succeed; nothing here creates it.
+            // The folder must exist for the write to succeed, so it is created if missing.
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             _file.WriteAllText(path, JsonConvert.SerializeObject(settings));
         }
 
