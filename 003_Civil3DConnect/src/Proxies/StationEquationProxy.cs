@@ -12,6 +12,10 @@ internal class StationEquationProxy : IStationEquationProxy
     public StationEquationProxy( StationEquation obj)
     {
         BackingObject = obj;
+        Increasing = obj.EquationType == StationEquationType.Increasing;
+        RawStationBack = obj.RawStationBack;
+        StationAhead = obj.StationAhead;
+        StationBack = obj.StationBack;
     }
 
     public StationEquation BackingObject { get; }
