@@ -540,6 +540,11 @@ internal class QuadriCommunication : IQuadriCommunication
     private string GetFeatureType(Novapoint.Service.TaskConnector.Feature feature)
     {
         var retVal = "";
+        if (feature.Attributes == null)
+        {
+            return retVal;
+        }
+
         foreach (var kvp in feature.Attributes)
         {
             if (kvp.Key == "OBJ_TYPE_NAME")
@@ -556,6 +561,11 @@ internal class QuadriCommunication : IQuadriCommunication
     {
         // Used when the feature has no non-empty OBJ_NAME attribute.
         var name = "From Quadri Desktop";
+        if (feature.Attributes == null)
+        {
+            return name;
+        }
+
         var nameKvp = feature.Attributes.Find(x => x.Key == "OBJ_NAME");
         if (!string.IsNullOrEmpty(nameKvp.Value))
         {
@@ -620,12 +630,12 @@ internal class QuadriCommunication : IQuadriCommunication
                 propertySetToFeatureProperty.Add(converter.DisplayTag, featureProperties);
             }
 
-            if (featureProperties == null)
+            if (featureProperties == null || attributes == null)
             {
                 continue;
             }
 
-            foreach (var keyValuePair in feature.Attributes)
+            foreach (var keyValuePair in attributes)
             {
                 if (!featureProperties.Contains(keyValuePair.Key))
                 {
@@ -694,7 +704,7 @@ internal class QuadriCommunication : IQuadriCommunication
                             propDef.IsVisible = true;
                             propDef.IsReadOnly = false;
                             propDef.FormatId = pdFormat.GetAt("Standard");
-                            if (!propertySetDef.Definitions.Contains(propDef))
+                            if (!propertySetDef.Definitions.Cast<PropertyDefinition>().Any(d => d.Name == featureProp))
                             {
                                 propertySetDef.Definitions.Add(propDef);
                                 // Each new property goes after the ones already there.
