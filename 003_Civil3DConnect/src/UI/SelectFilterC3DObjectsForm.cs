@@ -302,9 +302,9 @@ namespace Civil3DConnect.UI
 
         private void OnClose_Click(object sender, EventArgs e)
         {
-            // The selection is cleared and rebuilt from the nodes currently in the tree before the
-            // dialog returns OK.
-            InitSelectionCache(true);
+            // The selection keeps its entries and is updated from the nodes currently in the tree
+            // before the dialog returns OK.
+            InitSelectionCache(false);
             GetAllSelectedObjects();
             this.DialogResult = DialogResult.OK;
             this.Close();
@@ -569,6 +569,7 @@ namespace Civil3DConnect.UI
                 // in LoadCivil3DEntities sets it first.
                 if ((ParentNodeType)parentNode.Tag == ParentNodeType.Corridor)
                 {
+                    InitSelectionCache(false);
                     var corridorSelection = m_Selection.CorridorSelections.ContainsKey(obj.Id.Handle.Value) ?
                                                     m_Selection.CorridorSelections[obj.Id.Handle.Value] : null;
 
@@ -682,13 +683,13 @@ namespace Civil3DConnect.UI
                         {
                             // Cloning an object node brings its whole subtree. A matched corridor
                             // therefore keeps its feature-line, surface and solid children.
-                            int index = root.Nodes.Add((TreeNode)node.Clone());
-                            // Checks are only added here from m_Selection, never removed.
-                            if (m_Selection != null &&
-                                m_Selection.SelectedObjects.Contains(obj.Id.Handle.Value))
+                            TreeNode clone = (TreeNode)node.Clone();
+                            // Check states are taken from m_Selection before the clone joins the tree.
+                            if (m_Selection != null)
                             {
-                                root.Nodes[index].Checked = true;
+                                ApplySelectionChecks(clone, null);
                             }
+                            root.Nodes.Add(clone);
                         }
                     }
                     else
@@ -700,6 +701,46 @@ namespace Civil3DConnect.UI
                         AddFilterTreeNode(child, node, filterText);
                     }
                 }
+            }
+        }
+
+        private void ApplySelectionChecks(TreeNode node, CorridorSelection corridorSelection)
+        {
+            var obj = node.Tag as Civil3DObject;
+            if (obj != null)
+            {
+                long id = obj.Id.Handle.Value;
+                node.Checked = m_Selection.SelectedObjects.Contains(id);
+                corridorSelection = m_Selection.CorridorSelections.ContainsKey(id) ?
+                                        m_Selection.CorridorSelections[id] : null;
+            }
+            else if (node.Tag is string)
+            {
+                node.Checked = corridorSelection != null && corridorSelection.FeatureLineCodes.Contains((string)node.Tag);
+            }
+            else if (node.Tag is long)
+            {
+                if (IsCorridorOptionNode(node.Parent, ParentNodeType.CorridorSurfaces))
+                    node.Checked = corridorSelection != null && corridorSelection.Surfaces.Contains((long)node.Tag);
+                else if (IsCorridorOptionNode(node.Parent, ParentNodeType.CorridorSolids))
+                    node.Checked = corridorSelection != null && corridorSelection.Solids.Contains((long)node.Tag);
+            }
+            else if (IsCorridorOptionNode(node, ParentNodeType.CorridorFeatureLines))
+            {
+                node.Checked = corridorSelection != null && corridorSelection.FeatureLineCodes.Count > 0;
+            }
+            else if (IsCorridorOptionNode(node, ParentNodeType.CorridorSurfaces))
+            {
+                node.Checked = corridorSelection != null && corridorSelection.Surfaces.Count > 0;
+            }
+            else if (IsCorridorOptionNode(node, ParentNodeType.CorridorSolids))
+            {
+                node.Checked = corridorSelection != null && corridorSelection.Solids.Count > 0;
+            }
+
+            foreach (TreeNode child in node.Nodes)
+            {
+                ApplySelectionChecks(child, corridorSelection);
             }
         }
 
