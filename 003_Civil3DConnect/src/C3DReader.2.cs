@@ -168,7 +168,7 @@ namespace Civil3DConnect
 						List<KeyValuePair<string, string>> listCattributesFL = item.GetAttributesData(doc);
 						listCattributesFL.Add(new KeyValuePair<string, string>("__DESIGNTYPE__", "__CORRIDORFEATURELINE__"));
 						listCattributesFL.Add(new KeyValuePair<string, string>("__ALIGNMENTMAPPING__", kb.Value));
-						returndesgin = DCM_NDAPI.Instance.SetFeature(out_taskGUID, out_TempDB, ref listCattributesFL, item.data, item.c3dHandle.Value.ToString() + "-corridor-fl-" + Convert.ToString(iFL++));
+						returndesgin = DCM_NDAPI.Instance.SetFeature(out_taskGUID, out_TempDB, ref listCattributesFL, item.data, item.c3dFeatureId);
 					}
 					ed.WriteMessage("Import: " + CorridorFeatureLines.Count.ToString() + " Corridor Feature Lines\n");
 					pm.MeterProgress();
