@@ -161,10 +161,13 @@ namespace Civil3DConnect
                                         {
                                             continue;
                                         }
-                                        // Convert.ToInt64 throws on a non-numeric prefix; that
-                                        // exception escapes to the outer catch and ends the whole
-                                        // update, because it sits outside the inner try.
-                                        long lonHandle = Convert.ToInt64(strKeyExit_Handle);
+                                        // A non-numeric prefix queues that feature for deletion.
+                                        long lonHandle;
+                                        if (!long.TryParse(strKeyExit_Handle, out lonHandle))
+                                        {
+                                            listRemove.Add(pair.Key);
+                                            continue;
+                                        }
                                         if (lonHandle == 0)
                                         {
                                             continue;
@@ -275,10 +278,10 @@ namespace Civil3DConnect
                                     // during a long loop.
                                     progressmeter.MeterProgress();
                                     System.Windows.Forms.Application.DoEvents();
-                                    // Erased objects cannot be opened; their server features are
-                                    // queued for deletion by handle, and for a corridor every
-                                    // feature whose external id contains its recorded handle is
-                                    // queued too.
+                                    // Erased objects cannot be opened; the server features whose
+                                    // external id is their handle are queued for deletion, and for
+                                    // a corridor every feature whose external id starts with its
+                                    // recorded handle is queued too.
                                     if (keyId.IsErased)
                                     {
 
@@ -287,7 +290,7 @@ namespace Civil3DConnect
                                             string strid = string.Empty;
                                             if (dicCorridorIdHandle.TryGetValue(keyId.ToString(), out strid))
                                             {
-                                                listRemove.Add(strid);
+                                                listRemove.AddRange(dicFeature.Where(f => f.Value == strid).Select(f => f.Key));
                                             }
                                         }
                                         string strid1 = string.Empty;
