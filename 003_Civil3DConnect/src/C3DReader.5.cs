@@ -103,7 +103,8 @@ namespace Civil3DConnect
                                             // The full circle is split into three 120-degree arcs,
                                             // each starting where the previous ends.
                                             double numberofsegments = 3;
-                                            double thetarotation = 2 * Math.PI / numberofsegments;
+                                            // The parts turn the same way as the circle.
+                                            double thetarotation = (arc.Clockwise ? -2 : 2) * Math.PI / numberofsegments;
                                             // it is a standalone alignment circle
                                             double xar1, yar1, xar2, yar2;
                                             // The arc's own centre is used, and the first segment
@@ -126,11 +127,10 @@ namespace Civil3DConnect
                                                 Hor.StartX = cx + xar1;
                                                 Hor.StartY = cy + yar1;
                                                 Hor.FromStation = arc.StartStation + sta1 * i;
-                                                // Radius is negated for every part, fixing one
-                                                // turning direction for the circle regardless of the
-                                                // arc's own direction.
-                                                Hor.FromRadius = -arc.Radius;
-                                                Hor.ToRadius = -arc.Radius;
+                                                // Radius is negative for a counter-clockwise circle
+                                                // and positive for a clockwise one.
+                                                Hor.FromRadius = arc.Clockwise ? arc.Radius : -arc.Radius;
+                                                Hor.ToRadius = arc.Clockwise ? arc.Radius : -arc.Radius;
                                                 Hor.EndX = cx + xar2;
                                                 Hor.EndY = cy + yar2;
                                                 Hor.ToStation = arc.StartStation + sta1 * (i + 1);
