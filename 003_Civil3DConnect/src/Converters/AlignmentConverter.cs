@@ -208,16 +208,14 @@ namespace Civil3DConnect.Converters
                                 {
                                         // Degrees to radians: 120 * π/180 ≈ 2.0944, so the three
                                         // pieces cover 0–120, 120–240 and 240–360 degrees.
-                                        var an = 120*0.017453292519943295;
-                                        cp = ((AlignmentArc)first).EndPoint;
+                                        // The pieces turn the same way as the circle.
+                                        var an = (((AlignmentArc)first).Clockwise ? -120 : 120)*0.017453292519943295;
+                                        // The centre is the arc's own centre, scaled, and the first
+                                        // piece starts at the angle of the start point around it.
+                                        cp = ((AlignmentArc)first).CenterPoint;
+                                        double a0 = Math.Atan2(((AlignmentArc)first).StartPoint.Y - cp.Y, ((AlignmentArc)first).StartPoint.X - cp.X);
                                         cp = cp.ScaleBy(scale, Point2d.Origin);
-                                        // The centre is taken one radius to the left of the scaled
-                                        // end point, so angle 0 lands back on that point. With
-                                        // radius 50, scale 1 and end point (100, 20), the centre
-                                        // is (50, 20) and the first piece starts at (100, 20).
-                                        double cx = cp.X - ((AlignmentArc)first).Radius*scale;
-                                        cp = ((AlignmentArc)first).EndPoint;
-                                        cp = cp.ScaleBy(scale, Point2d.Origin);
+                                        double cx = cp.X;
                                         double cy = cp.Y;
                                         // The arc's station range is split into three equal station ranges.
                                         // With stations 0 to 300 and scale 1, the pieces run 0–100,
@@ -230,21 +228,21 @@ namespace Civil3DConnect.Converters
                                                 ElementNo = index++,
                                             };
 
-                                            double sx = ((AlignmentArc)first).Radius * Math.Cos(an * i) * scale;
-                                            double sy = ((AlignmentArc)first).Radius * Math.Sin(an * i) * scale;
-                                            double ex = ((AlignmentArc)first).Radius * Math.Cos(an * (i + 1)) * scale;
-                                            double ey = ((AlignmentArc)first).Radius * Math.Sin(an * (i + 1)) * scale;
+                                            double sx = ((AlignmentArc)first).Radius * Math.Cos(a0 + an * i) * scale;
+                                            double sy = ((AlignmentArc)first).Radius * Math.Sin(a0 + an * i) * scale;
+                                            double ex = ((AlignmentArc)first).Radius * Math.Cos(a0 + an * (i + 1)) * scale;
+                                            double ey = ((AlignmentArc)first).Radius * Math.Sin(a0 + an * (i + 1)) * scale;
 
                                             hseg.StartX = (cx + sx);
                                             hseg.StartY = (cy + sy);
                                             hseg.FromStation = ((AlignmentArc)first).StartStation * scale + length * i;
-                                            // The radius is written negative on both ends because
-                                            // the points are generated counter-clockwise, and the
-                                            // import side reads a positive FromRadius as
-                                            // clockwise.
-                                            hseg.FromRadius = -((AlignmentArc)first).Radius * scale;
+                                            // The radius is written negative on both ends for a
+                                            // counter-clockwise circle and positive for a clockwise
+                                            // one, as the import side reads a positive FromRadius
+                                            // as clockwise.
+                                            hseg.FromRadius = (((AlignmentArc)first).Clockwise ? 1 : -1) * ((AlignmentArc)first).Radius * scale;
 
-                                            hseg.ToRadius = -((AlignmentArc)first).Radius * scale;
+                                            hseg.ToRadius = (((AlignmentArc)first).Clockwise ? 1 : -1) * ((AlignmentArc)first).Radius * scale;
                                             hseg.EndX = (cx + ex);
                                             hseg.EndY = (cy + ey);
                                             hseg.ToStation = ((AlignmentArc)first).StartStation * scale + length * (i + 1);
