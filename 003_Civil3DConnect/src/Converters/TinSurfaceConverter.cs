@@ -690,7 +690,7 @@ namespace Civil3DConnect.Converters
                 // Boundary vertices follow the same northing-then-easting order as the points.
                 // These were already multiplied by scale when collected, so unlike the inner rings
                 // they are not scaled again here.
-                sw.Write(p.Y.ToString() + " " + p.X.ToString());
+                sw.Write(p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + p.X.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 if (k != polygonPoints.Count - 1)
                 {
                     sw.Write(" ");
@@ -713,7 +713,7 @@ namespace Civil3DConnect.Converters
                             // Inner ring vertices are scaled here at write time, because they are
                             // read straight from the ring rather than from the pre-scaled point
                             // collection.
-                            sw.Write((vertex.Y * scale).ToString() + " " + (vertex.X * scale).ToString());
+                            sw.Write((vertex.Y * scale).ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + (vertex.X * scale).ToString(System.Globalization.CultureInfo.InvariantCulture));
                             if (k != polyline.Vertices.Count - 1)
                             {
                                 sw.Write(" ");
