@@ -191,9 +191,9 @@ class SiteParcelConverter : ObjectConverter
                     // 40) is exported as (50, 20).
                     var po = pl.GetPoint3dAt(index).ScaleBy(scale, Point3d.Origin);
                     var bulge = pl.GetBulgeAt(index);
-                    // Every vertex takes the centroid's elevation, so the exported ring is flat at
-                    // a single Z.
-                    ringOuter.AppendVertex(po.X, po.Y, centroid.Z, bulge);
+                    // Every vertex takes the centroid's elevation, scaled like X and Y, so the
+                    // exported ring is flat at a single Z.
+                    ringOuter.AppendVertex(po.X, po.Y, centroid.Z * scale, bulge);
                 }
 
                 // A civil 3d Entity
