@@ -190,6 +190,26 @@ namespace Civil3DConnect.Tests
             Assert.Equal("Line", Attribute(features.Single(), "Civil3dObjectType"));
         }
 
+        [Fact]
+        public void AFullCircleAlignmentIsSentAsThreeArcsAroundItsOwnCentreTurningItsOwnWay()
+        {
+            var civil = CivilApplication.ActiveDocument;
+            var ring = Alignment.Create(civil, "Ring", ObjectId.Null, ObjectId.Null, civil.Styles.AlignmentStyles.Add("Standard"), civil.Styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard"));
+            using (var tr = Document.Database.TransactionManager.StartTransaction())
+            {
+                var alignment = (Alignment)tr.GetObject(ring, OpenMode.ForWrite);
+                alignment.ReferencePointStation = 1000;
+                // Clockwise from (0, 0) around (0, -10): its start is due north of its centre.
+                alignment.Entities.AddFixedCurve(Point3d.Origin, Point3d.Origin, 10, true);
+                tr.Commit();
+            }
+
+            var pieces = ((NDAPI_DesignCurve)Send(new[] { ring }).Item1.Single().Geometry).HorizontalSegments;
+
+            Assert.Equal(new[] { (0.0, 0.0, 1000.0, 10.0), (8.66, -15.0, 1020.944, 10.0), (-8.66, -15.0, 1041.888, 10.0) },
+                pieces.Select(p => (Math.Round(p.StartX, 3), Math.Round(p.StartY, 3), Math.Round(p.FromStation, 3), p.FromRadius)));
+        }
+
         private static string Attribute(FeatureData feature, string key) => feature.Attributes.Single(a => a.Key == key).Value;
 
         /// <summary>
