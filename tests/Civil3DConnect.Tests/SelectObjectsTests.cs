@@ -51,6 +51,8 @@ namespace Civil3DConnect.Tests
                         var objects = Flatten(Field<TreeView>(form, "m_treeObjects").Nodes).Where(n => n.Tag is Civil3DObject).ToList();
                         Assert.Equal(9, objects.Count);
                         Assert.Equal(saved.SelectedObjects.OrderBy(h => h), objects.Where(n => n.Checked).Select(n => ((Civil3DObject)n.Tag).Id.Handle.Value).OrderBy(h => h));
+                        // A search that hides the line leaves it selected.
+                        Field<TextBox>(form, "m_txtSearchObject").Text = "Road";
                         Field<Button>(form, "m_btnClose").PerformClick();
                         Assert.Equal(DialogResult.OK, form.DialogResult);
                         Assert.Equal(2, form.SelectedObjects.Count());
