@@ -125,11 +125,6 @@ namespace Cyvovo.Novapoint.Service.Tests
             Assert.IsType(sent.GetType(), received);
             Assert.True(received.DecodeVersion(stream, out string msg), msg);
             Assert.Equal(0, stream.CurrentPosition);
-            if (received is GetConnectedFilesCommand files)
-            {
-                // Filter starts null by design; the receiver supplies the list to fill.
-                files.Filter = new List<string>();
-            }
 
             AssertRoundTrip(sent, received);
         }
@@ -156,6 +151,7 @@ namespace Cyvovo.Novapoint.Service.Tests
                 new object[] { new GetFeatureCommandResult { ErrorCode = 1, FeatureInfoList = { new GetFeatureCommandResult.FeatureInfo() } }, new GetFeatureCommandResult() },
                 new object[] { new AutomationCommandResult { TypedErrorCode = AutomationCommandResult.ErrorCodeType.TaskHasNoResult }, new AutomationCommandResult() },
                 new object[] { new SpatialBreakdownStructureCommandResult { ErrorCode = -7 }, new SpatialBreakdownStructureCommandResult() },
+                new object[] { new VersionNumberCommandResult { MainApplicationVersion = new Version(2025, 1) }, new VersionNumberCommandResult() },
                 new object[]
                 {
                     new NetElementCommandResult { ErrorCode = 2, NetElementId = 8, PortNumber = 1, Spatial = new NDAPI_Point(1, 2, 3), NetElementList = new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(4, 5) } },
