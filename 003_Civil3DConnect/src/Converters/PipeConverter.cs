@@ -381,7 +381,7 @@ namespace Civil3DConnect.Converters
 
                 if (keyLower.Contains(m_WallthicknessGPN.ToLower()) || keyLower.Contains(m_c3dWallthicknessGPN.ToLower()))
                 {
-                    double.TryParse(string.Join("", pair.Value.ToCharArray().Where(char.IsDigit)), out dPipeThickness);
+                    double.TryParse(string.Join("", pair.Value.Replace(',', '.').ToCharArray().Where(c => char.IsDigit(c) || c == '.')), NumberStyles.Float, CultureInfo.InvariantCulture, out dPipeThickness);
                 }
             }
 
