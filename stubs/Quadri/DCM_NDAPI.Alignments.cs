@@ -1,5 +1,5 @@
 // Stand-in for Quadri (the model server) and its client library Cyvovo.Novapoint.NDAPI, which can't be
-// had: written from the callers in 004 and 003; no product code recalled. Alignment tasks: each holds one
+// had: written from the callers in the TaskConnector and the plug-in; no product code recalled. Alignment tasks: each holds one
 // alignment, kept as its element lists and as a feature with the alignment's design curve.
 using System.Collections.Generic;
 using Cyvovo.Novapoint.Service;

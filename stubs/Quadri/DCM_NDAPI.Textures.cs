@@ -1,5 +1,5 @@
 // Stand-in for Quadri (the model server) and its client library Cyvovo.Novapoint.NDAPI, which can't be
-// had: written from the callers in 004 and 003; no product code recalled. Texture tasks: a task with one
+// had: written from the callers in the TaskConnector and the plug-in; no product code recalled. Texture tasks: a task with one
 // sub task per texture, each keeping a copy of the texture's image files; a file's URI is its copy's.
 using System;
 using System.Collections.Generic;

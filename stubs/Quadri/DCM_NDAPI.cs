@@ -1,5 +1,5 @@
 // Stand-in for Quadri (the model server) and its client library Cyvovo.Novapoint.NDAPI, which can't be
-// had: written from the callers in 004 and 003; no product code recalled. The instance holds one
+// had: written from the callers in the TaskConnector and the plug-in; no product code recalled. The instance holds one
 // in-memory Quadri model; this file has the entry point, the host's settings, versions, units and batches.
 using System;
 using System.Collections.Generic;

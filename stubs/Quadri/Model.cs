@@ -1,5 +1,5 @@
 // Stand-in for Quadri (the model server) and its client library Cyvovo.Novapoint.NDAPI, which can't be
-// had: written from the callers in 004 and 003; no product code recalled. What the in-memory model stores.
+// had: written from the callers in the TaskConnector and the plug-in; no product code recalled. What the in-memory model stores.
 using System;
 using System.Collections.Generic;
 using System.Linq;

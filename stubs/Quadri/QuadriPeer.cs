@@ -1,5 +1,5 @@
 // Stand-in for Quadri (the model server) and its client library Cyvovo.Novapoint.NDAPI, which can't be
-// had: written from the callers in 004 and 003; no product code recalled. The client library's command
+// had: written from the callers in the TaskConnector and the plug-in; no product code recalled. The client library's command
 // invoker and the Quadri side that answers the commands the program sends.
 using System.IO;
 using Cyvovo.Novapoint.Service.Commands;

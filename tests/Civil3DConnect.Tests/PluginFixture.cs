@@ -89,12 +89,12 @@ namespace Civil3DConnect.Tests
         }
 
         /// <summary>
-        /// Puts 003's TaskTemplates where its build puts them: beside the plug-in's output folder.
+        /// Puts the plug-in's TaskTemplates where its build puts them: beside the plug-in's output folder.
         /// </summary>
         private static void CopyTaskTemplates()
         {
             var target = Path.Combine(Path.GetDirectoryName(typeof(QuadriCommunication).Assembly.Location), "..", "Civil3dConnector2", "TaskTemplates");
-            var source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "003_Civil3DConnect", "TaskTemplates");
+            var source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "Civil3DConnect", "TaskTemplates");
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
                 var copy = Path.Combine(target, file.Substring(source.Length + 1));

@@ -12,7 +12,7 @@ namespace Civil3DConnect.Tests
     /// <summary>
     /// Create, select and clear task (MILEREX_Quadri_Create_Task, _Select_Task, _Clear_Task) below
     /// the WPF windows and message boxes of Civil3dEntitiesManager: through QuadriCommunication,
-    /// the 001 QuadriTask and the 004 TaskConnectionManager on the Quadri stand-in.
+    /// the ConnectorCommon QuadriTask and the TaskConnectionManager on the Quadri stand-in.
     /// </summary>
     public class TaskJobTests : PluginFixture
     {
