@@ -80,7 +80,7 @@ namespace Civil3DConnect
                 var ids = ((BlockTableRecord)ts.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Where(id => id.ObjectClass.IsDerivedFrom(cls) || id.ObjectClass == cls).ToList();
                 ts.Commit();
 
-                return ids.ToList();
+                return ids;
             }
         }
     }

@@ -204,23 +204,23 @@ namespace Civil3DConnect.Converters
                                 // A closed circle comes back as an arc whose end point equals its
                                 // start point, so it is exported as three equal 120-degree arcs,
                                 // since a single arc cannot carry a full turn.
-                                if (cp.GetDistanceTo(((AlignmentArc)first).StartPoint) < 0.00001)
+                                if (cp.GetDistanceTo(curve.StartPoint) < 0.00001)
                                 {
                                         // Degrees to radians: 120 * π/180 ≈ 2.0944, so the three
                                         // pieces cover 0–120, 120–240 and 240–360 degrees.
                                         // The pieces turn the same way as the circle.
-                                        var an = (((AlignmentArc)first).Clockwise ? -120 : 120)*0.017453292519943295;
+                                        var an = (curve.Clockwise ? -120 : 120)*0.017453292519943295;
                                         // The centre is the arc's own centre, scaled, and the first
                                         // piece starts at the angle of the start point around it.
-                                        cp = ((AlignmentArc)first).CenterPoint;
-                                        double a0 = Math.Atan2(((AlignmentArc)first).StartPoint.Y - cp.Y, ((AlignmentArc)first).StartPoint.X - cp.X);
+                                        cp = curve.CenterPoint;
+                                        double a0 = Math.Atan2(curve.StartPoint.Y - cp.Y, curve.StartPoint.X - cp.X);
                                         cp = cp.ScaleBy(scale, Point2d.Origin);
                                         double cx = cp.X;
                                         double cy = cp.Y;
                                         // The arc's station range is split into three equal station ranges.
                                         // With stations 0 to 300 and scale 1, the pieces run 0–100,
                                         // 100–200 and 200–300.
-                                        var length = (((AlignmentArc)first).EndStation - ((AlignmentArc)first).StartStation) / 3 * scale;
+                                        var length = (curve.EndStation - curve.StartStation) / 3 * scale;
                                         for (int i = 0; i < 3; i++)
                                         {
                                             var hseg = new HorizontalAlignmentElement
@@ -228,24 +228,24 @@ namespace Civil3DConnect.Converters
                                                 ElementNo = index++,
                                             };
 
-                                            double sx = ((AlignmentArc)first).Radius * Math.Cos(a0 + an * i) * scale;
-                                            double sy = ((AlignmentArc)first).Radius * Math.Sin(a0 + an * i) * scale;
-                                            double ex = ((AlignmentArc)first).Radius * Math.Cos(a0 + an * (i + 1)) * scale;
-                                            double ey = ((AlignmentArc)first).Radius * Math.Sin(a0 + an * (i + 1)) * scale;
+                                            double sx = curve.Radius * Math.Cos(a0 + an * i) * scale;
+                                            double sy = curve.Radius * Math.Sin(a0 + an * i) * scale;
+                                            double ex = curve.Radius * Math.Cos(a0 + an * (i + 1)) * scale;
+                                            double ey = curve.Radius * Math.Sin(a0 + an * (i + 1)) * scale;
 
                                             hseg.StartX = (cx + sx);
                                             hseg.StartY = (cy + sy);
-                                            hseg.FromStation = ((AlignmentArc)first).StartStation * scale + length * i;
+                                            hseg.FromStation = curve.StartStation * scale + length * i;
                                             // The radius is written negative on both ends for a
                                             // counter-clockwise circle and positive for a clockwise
                                             // one, as the import side reads a positive FromRadius
                                             // as clockwise.
-                                            hseg.FromRadius = (((AlignmentArc)first).Clockwise ? 1 : -1) * ((AlignmentArc)first).Radius * scale;
+                                            hseg.FromRadius = (curve.Clockwise ? 1 : -1) * curve.Radius * scale;
 
-                                            hseg.ToRadius = (((AlignmentArc)first).Clockwise ? 1 : -1) * ((AlignmentArc)first).Radius * scale;
+                                            hseg.ToRadius = (curve.Clockwise ? 1 : -1) * curve.Radius * scale;
                                             hseg.EndX = (cx + ex);
                                             hseg.EndY = (cy + ey);
-                                            hseg.ToStation = ((AlignmentArc)first).StartStation * scale + length * (i + 1);
+                                            hseg.ToStation = curve.StartStation * scale + length * (i + 1);
 
                                             designCurve.HorizontalSegments.Add(hseg);
 
