@@ -323,19 +323,19 @@ namespace Civil3DConnect
                                                 dctObjId.Add(sessionId, sessionId);
                                                 // A handle part that is not numeric queues that id
                                                 // for deletion.
-                                                Int64 strSessionId;
-                                                if (!Int64.TryParse(sessionId, out strSessionId))
+                                                Int64 handleValue;
+                                                if (!Int64.TryParse(sessionId, out handleValue))
                                                 {
                                                     listRealWordToDelete.Add(item.Value);
                                                     continue;
                                                 }
-                                                if (strSessionId == 0)
+                                                if (handleValue == 0)
                                                 {
                                                     continue;
                                                 }
                                                 try
                                                 {
-                                                    Autodesk.AutoCAD.DatabaseServices.Handle han = new Autodesk.AutoCAD.DatabaseServices.Handle(strSessionId);
+                                                    Autodesk.AutoCAD.DatabaseServices.Handle han = new Autodesk.AutoCAD.DatabaseServices.Handle(handleValue);
                                                     // If the handle is not in the drawing, the call
                                                     // throws and the id is queued for deletion.
                                                     Autodesk.AutoCAD.DatabaseServices.ObjectId objId = db.GetObjectId(false, han, 0);

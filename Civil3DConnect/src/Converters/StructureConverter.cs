@@ -399,19 +399,19 @@ namespace Civil3DConnect.Converters
                 return false;
             }
 
-            string materialValve = string.Empty;
+            string materialValue = string.Empty;
             foreach (var kv in feature.Attributes)
             {
                 // The first attribute whose key contains "material", case-insensitively, supplies
                 // the material. Attribute order decides between several matches.
                 if (kv.Key.ToLower().Contains(m_dMaterialGPN.ToLower()))
                 {
-                    materialValve = kv.Value;
+                    materialValue = kv.Value;
                     break;
                 }
             }
 
-            if (!string.IsNullOrEmpty(materialValve))
+            if (!string.IsNullOrEmpty(materialValue))
             {
                 if (string.IsNullOrEmpty(m_partFamilyDes))
                 {
@@ -421,7 +421,7 @@ namespace Civil3DConnect.Converters
                         PartFamily partFamily = (PartFamily)ts.GetObject(familyId, OpenMode.ForRead);
                         // Case-insensitive substring match on the family description; the first
                         // match wins, and its first size is taken.
-                        if (partFamily.Domain == DomainType.Structure && partFamily.Description.ToLower().Contains(materialValve.ToLower()))
+                        if (partFamily.Domain == DomainType.Structure && partFamily.Description.ToLower().Contains(materialValue.ToLower()))
                         {
                             m_partFamilyDes = partFamily.Description;
                             m_FamilyId = familyId;

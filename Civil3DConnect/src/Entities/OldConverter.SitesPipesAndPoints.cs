@@ -116,8 +116,8 @@ namespace Civil3DConnect.Entities
                                         // The bulge is looked up with the point returned by
                                         // GetPoints, not the scaled point.
                                         param[0] = pt.ToArray();
-                                        double bulbe = (double)acadObject.GetType().InvokeMember("GetBulgeAtPoint", System.Reflection.BindingFlags.InvokeMethod, null, acadObject, param);
-                                        pg1.AppendVertex(p.X, p.Y, p.Z, bulbe);
+                                        double bulge = (double)acadObject.GetType().InvokeMember("GetBulgeAtPoint", System.Reflection.BindingFlags.InvokeMethod, null, acadObject, param);
+                                        pg1.AppendVertex(p.X, p.Y, p.Z, bulge);
                                     }
 
 

@@ -906,9 +906,9 @@ namespace Civil3DConnect.UI
 
         private void SelectCorridorOption(TreeNode node, bool select)
         {
-            foreach (TreeNode chidNode in node.Nodes)
+            foreach (TreeNode childNode in node.Nodes)
             {
-                chidNode.Checked = select;
+                childNode.Checked = select;
             }
         }
     }
