@@ -286,15 +286,10 @@ namespace Civil3DConnect.Converters
             PartsList? partList = ts.GetObject(network.PartsListId, OpenMode.ForRead) as PartsList;
             // The family and size ids are looked up again for every pipe, so each pipe follows its
             // own material, diameter and parts list.
-            m_FamilyId = ObjectId.Null;
-            m_SizeId = ObjectId.Null;
-            if (m_FamilyId == ObjectId.Null || m_SizeId == ObjectId.Null)
+            if (!GetFamilyIdAndSizeId(ts, partList, feature))
             {
-                if (!GetFamilyIdAndSizeId(ts, partList, feature))
-                {
-                    _logger.Log(Properties.Resources.PipePartFamilyEmptyError, LogEntryType.Error, null);
-                    return null;
-                }
+                _logger.Log(Properties.Resources.PipePartFamilyEmptyError, LogEntryType.Error, null);
+                return null;
             }
 
             ObjectId pipeId = ObjectId.Null;
@@ -353,6 +348,16 @@ namespace Civil3DConnect.Converters
             return false;
         }
 
+        /// <summary>
+        /// The digits and decimal separator of an attribute value read as a number, e.g. "Ø 25,5 mm"
+        /// gives 25.5; 0 when nothing parses.
+        /// </summary>
+        private static double NumberIn(string value)
+        {
+            double.TryParse(string.Join("", value.Replace(',', '.').Where(c => char.IsDigit(c) || c == '.')), NumberStyles.Float, CultureInfo.InvariantCulture, out double number);
+            return number;
+        }
+
         private bool GetFamilyIdAndSizeId(Transaction ts, PartsList? partList, Feature feature)
         {
             if (partList == null)
@@ -370,7 +375,7 @@ namespace Civil3DConnect.Converters
                     // Keeps only the digit characters and the decimal separator and multiplies by
                     // ten, so "Ø 250 mm" gives 250 and then 2500, and "25.5" gives 255. If nothing
                     // parses, the diameter ends up 0.
-                    double.TryParse(string.Join("", pair.Value.Replace(',', '.').ToCharArray().Where(c => char.IsDigit(c) || c == '.')), NumberStyles.Float, CultureInfo.InvariantCulture, out iPipeD);
+                    iPipeD = NumberIn(pair.Value);
                     iPipeD *= 10;
                 }
 
@@ -381,7 +386,7 @@ namespace Civil3DConnect.Converters
 
                 if (keyLower.Contains(m_WallthicknessGPN.ToLower()) || keyLower.Contains(m_c3dWallthicknessGPN.ToLower()))
                 {
-                    double.TryParse(string.Join("", pair.Value.Replace(',', '.').ToCharArray().Where(c => char.IsDigit(c) || c == '.')), NumberStyles.Float, CultureInfo.InvariantCulture, out dPipeThickness);
+                    dPipeThickness = NumberIn(pair.Value);
                 }
             }
 
