@@ -471,7 +471,7 @@ namespace Civil3DConnect
                                         {
                                             foreach (KeyValuePair<string, string> pair in listPair)
                                             {
-                                                if (pair.Value == strCorridorId || pair.Value.StartsWith(strCorridorId + "-"))
+                                                if (pair.Value.Split('-')[0] == strCorridorId)
                                                     listRealWordToDelete.Add(pair.Value);
                                             }
                                         }
