@@ -15,8 +15,11 @@ namespace Civil3DConnect
 
     public partial class C3DReader
     {
-        private static void ExplodeBlock(Autodesk.AutoCAD.DatabaseServices.Entity ent, string sCogoPointName, Document doc, string out_taskGUID, string out_TempDB, int entIndex)
+        private static void ExplodeBlock(Autodesk.AutoCAD.DatabaseServices.Entity ent, string sCogoPointName, Document doc, string out_taskGUID, string out_TempDB, int entIndex, string blockId = null)
         {
+            // A nested reference from Explode is in no database and has no handle of its own, so
+            // it is known by the id of the block it came from and its place there.
+            blockId ??= ent.Handle.Value.ToString();
             DBObjectCollection entityColl = new DBObjectCollection();
             ent.Explode(entityColl);
             NDAPI_MultiSurface multiSurface = null;
@@ -79,8 +82,8 @@ namespace Civil3DConnect
                     else if (entityColl[i] is BlockReference)
                     {
                         // Nested blocks are written as their own features with the same entity
-                        // index, so they share the feature id of the outer block.
-                        ExplodeBlock((Autodesk.AutoCAD.DatabaseServices.Entity)entityColl[i], sCogoPointName, doc, out_taskGUID, out_TempDB, entIndex);
+                        // index, under this block's id and their place in it.
+                        ExplodeBlock((Autodesk.AutoCAD.DatabaseServices.Entity)entityColl[i], sCogoPointName, doc, out_taskGUID, out_TempDB, entIndex, blockId + "_" + i);
                     }
                 }
 
@@ -94,7 +97,7 @@ namespace Civil3DConnect
                     if (ent is CogoPoint)
                         mmSurface.c3dFeatureId = mmSurface.c3dHandle.Value.ToString() + "_CogoPointMultiFace";
                     else
-                        mmSurface.c3dFeatureId = mmSurface.c3dHandle.Value.ToString() + ("_Cogopoint_" + entIndex);                        // Civil3D objects (Like CogoPoint) may contain multi solid boundaries when do ent.Explode()
+                        mmSurface.c3dFeatureId = blockId + ("_Cogopoint_" + entIndex);                        // Civil3D objects (Like CogoPoint) may contain multi solid boundaries when do ent.Explode()
 
                     mmSurface.c3dNameSpace = out_taskGUID;
                     List<KeyValuePair<String, String>> attrList = mmSurface.GetAttributesData(doc);
@@ -109,7 +112,7 @@ namespace Civil3DConnect
                     if (ent is CogoPoint)
                         so.c3dFeatureId = so.c3dHandle.Value.ToString() + "_CogoPointSolid";
                     else
-                        so.c3dFeatureId = so.c3dHandle.Value.ToString() + ("_Cogopoint_" + entIndex);  // Civil3D objects (Like CogoPoint) may contain multi solid boundaries when do ent.Explode()
+                        so.c3dFeatureId = blockId + ("_Cogopoint_" + entIndex);  // Civil3D objects (Like CogoPoint) may contain multi solid boundaries when do ent.Explode()
 
                     so.c3dNameSpace = out_taskGUID;
                     List<KeyValuePair<String, String>> attrList = so.GetAttributesData(doc);

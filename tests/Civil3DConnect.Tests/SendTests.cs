@@ -210,6 +210,52 @@ namespace Civil3DConnect.Tests
                 pieces.Select(p => (Math.Round(p.StartX, 3), Math.Round(p.StartY, 3), Math.Round(p.FromStation, 3), p.FromRadius)));
         }
 
+        /// <summary>
+        /// A cogo point whose marker is one block drawn twice: exploding it gives two references in no database.
+        /// </summary>
+        private class MarkedCogoPoint : CogoPoint
+        {
+            public ObjectId Marker;
+
+            public override void Explode(DBObjectCollection entitySet)
+            {
+                entitySet.Add(new BlockReference(Location, Marker));
+                entitySet.Add(new BlockReference(Location + new Vector3d(5, 0, 0), Marker));
+            }
+        }
+
+        [Fact]
+        public void AnExplodedCogoPointSendsEachOfItsBlocksUnderItsOwnIdFromThePoint()
+        {
+            ObjectId marker;
+            using (var tr = Document.Database.TransactionManager.StartTransaction())
+            {
+                var block = new BlockTableRecord { Name = "Marker" };
+                marker = ((BlockTable)tr.GetObject(Document.Database.BlockTableId, OpenMode.ForWrite)).Add(block);
+                tr.AddNewlyCreatedDBObject(block, true);
+                var face = new Face(Point3d.Origin, new Point3d(1, 0, 0), new Point3d(1, 1, 0), new Point3d(0, 1, 0), true, true, true, true);
+                block.AppendEntity(face);
+                tr.AddNewlyCreatedDBObject(face, true);
+                tr.Commit();
+            }
+            var point = Add(new MarkedCogoPoint { Easting = 20, Northing = 20, Marker = marker, StyleId = CivilApplication.ActiveDocument.Styles.PointStyles.Add("Standard") });
+            // The converter the send job picks for a cogo point, with the explode setting on.
+            var converter = Resolve<Converters.IConverterFactory<Type, Converters.ObjectConverter>>().Create(typeof(CogoPoint));
+            converter.ExplodeCogoPointGroup = true;
+            var task = NewTask("Points");
+            var session = new QuadriSession(new Session());
+            session.StartSession(task);
+            List<string> ids;
+            using (var tr = Document.Database.TransactionManager.StartTransaction())
+            {
+                ids = converter.ConvertToQuadri(new Proxies.TransactionProxy(tr), Proxies.EntityProxy.ToProxy((Entity)tr.GetObject(point, OpenMode.ForRead)), 1, session, task)
+                    .Select(f => f.Attributes.Single(a => a.Key == "ExternalID").Value).ToList();
+            }
+            session.EndSession();
+
+            Assert.Equal(new[] { ids[0], ids[0] + "_0_Cogopoint_0", ids[0] + "_1_Cogopoint_0" }, ids);
+        }
+
         private static string Attribute(FeatureData feature, string key) => feature.Attributes.Single(a => a.Key == key).Value;
 
         /// <summary>

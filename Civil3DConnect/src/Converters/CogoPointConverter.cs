@@ -215,9 +215,12 @@ namespace Civil3DConnect.Converters
         /// from faces and one solid from solids, bodies and surfaces; nested block references
         /// recurse and add their own features.
         /// </summary>
-        private void ExplodeBlock(IEntityProxy ent, string sCogoPointName, IDocumentProxy doc, IQuadriTask task, IQuadriSession session, double scale, List<Feature> listResult)
+        private void ExplodeBlock(IEntityProxy ent, string sCogoPointName, IDocumentProxy doc, IQuadriTask task, IQuadriSession session, double scale, List<Feature> listResult, string blockId = null)
         {
-            var id = ent is ICogoPointProxy ? _externalIdProvider.GetHandleID(ent) : ent.Handle.Value.ToString();
+            // A nested reference from Explode is in no database and has no handle of its own, so
+            // it is known by the id of the block it came from and its place there.
+            var id = blockId ?? (ent is ICogoPointProxy ? _externalIdProvider.GetHandleID(ent) : ent.Handle.Value.ToString());
+            var nested = 0;
             ent.Explode(out var dbObjCol);
             NDAPI_MultiSurface multiSurface = null;
             NDAPI_BoundedSolid boundedSolid = null;
@@ -284,7 +287,7 @@ namespace Civil3DConnect.Converters
                         }
                         else if (obj is IBlockReferenceProxy)
                         {
-                            ExplodeBlock(obj as IEntityProxy, sCogoPointName, doc, task, session, scale, listResult);
+                            ExplodeBlock(obj as IEntityProxy, sCogoPointName, doc, task, session, scale, listResult, id + "_" + nested++);
                         }
                     }
                 }

@@ -19,9 +19,11 @@ internal partial class OldConverter
     /// <summary>
     /// Explode CogoPoint block and export temp file
     /// </summary>
-    private void ExplodeBlock(Entity ent, string sCogoPointName, Document doc, IEntityAttributesProvider attributesProvider, int entIndex)
+    private void ExplodeBlock(Entity ent, string sCogoPointName, Document doc, IEntityAttributesProvider attributesProvider, int entIndex, string blockId = null)
     {
-       
+        // A nested reference from Explode is in no database and has no handle of its own, so it is
+        // known by the id of the block it came from and its place there.
+        blockId ??= ent.Handle.Value.ToString();
         // Exploding does not change the block; it fills this collection with new in-memory
         // entities that are never added to the database.
         var explodedSolid = new DBObjectCollection();
@@ -104,9 +106,9 @@ internal partial class OldConverter
                 else if (explodedSolid[i] is BlockReference)
                 {
                     // A nested block is handled by a recursive call that writes its own features,
-                    // keyed by the nested reference's handle but with the outer entIndex. Its
+                    // keyed by this block's id and its place here, with the outer entIndex. Its
                     // geometry is not merged into the features of this block.
-                    ExplodeBlock((Entity) explodedSolid[i], sCogoPointName, doc, attributesProvider, entIndex);
+                    ExplodeBlock((Entity) explodedSolid[i], sCogoPointName, doc, attributesProvider, entIndex, blockId + "_" + i);
                 }
             }
             
@@ -119,12 +121,13 @@ internal partial class OldConverter
                 {
                     var c3dObject = new C3DObject(EntityProxy.ToProxy(ent), multiSurface, sCogoPointName, "CogoPointMultiFace", ent.Layer);
                     // A CogoPoint keeps its bare decimal handle as the id. Any other entity gets
-                    // the handle plus its index, so handle 673 at index 3 gives "673_Cogopoint_3".
+                    // its block id plus the index, so the second reference exploded from the point
+                    // with handle 673 at index 3 gives "673_1_Cogopoint_3".
                     if (ent is CogoPoint)
                         c3dObject.FeatureId = ent.Handle.Value.ToString();
                     else
                     {
-                        c3dObject.FeatureId = ent.Handle.Value + "_Cogopoint_" + entIndex.ToString();
+                        c3dObject.FeatureId = blockId + "_Cogopoint_" + entIndex.ToString();
                     }
                     c3dObject.NameSpace = _outTaskGuid;
 
@@ -146,7 +149,7 @@ internal partial class OldConverter
                     c3dObject.FeatureId = ent.Handle.Value.ToString();
                 else
                 {
-                    c3dObject.FeatureId = ent.Handle.Value + "_Cogopoint_" + entIndex.ToString();
+                    c3dObject.FeatureId = blockId + "_Cogopoint_" + entIndex.ToString();
                 }
                 c3dObject.NameSpace = _outTaskGuid;
                 
@@ -160,8 +163,9 @@ internal partial class OldConverter
     /// <summary>
     /// Explode CogoPoint block
     /// </summary>
-    private void ExplodeBlock(Entity ent,string sCogoPointName, Document doc, Novapoint.Service.TaskConnector.Task task, Novapoint.Service.TaskConnector.Session session, IEntityAttributesProvider attributesProvider, int entIndex)
+    private void ExplodeBlock(Entity ent,string sCogoPointName, Document doc, Novapoint.Service.TaskConnector.Task task, Novapoint.Service.TaskConnector.Session session, IEntityAttributesProvider attributesProvider, int entIndex, string blockId = null)
     {
+        blockId ??= ent.Handle.Value.ToString();
         var explodedSolid = new DBObjectCollection();
         ent.Explode(explodedSolid);
 
@@ -231,7 +235,7 @@ internal partial class OldConverter
                 {
                     // The recursion passes the same task and session, so nested features go to the
                     // same task.
-                    ExplodeBlock((Entity) explodedSolid[i], sCogoPointName, doc, task, session, attributesProvider, entIndex);
+                    ExplodeBlock((Entity) explodedSolid[i], sCogoPointName, doc, task, session, attributesProvider, entIndex, blockId + "_" + i);
                 }
             }
 
@@ -247,7 +251,7 @@ internal partial class OldConverter
                         c3dObject.FeatureId = ent.Handle.Value.ToString();
                     else
                     {
-                        c3dObject.FeatureId = ent.Handle.Value + "_Cogopoint_" + entIndex.ToString();
+                        c3dObject.FeatureId = blockId + "_Cogopoint_" + entIndex.ToString();
                     }
                     c3dObject.NameSpace = task.GUID.ToString();
 
@@ -266,7 +270,7 @@ internal partial class OldConverter
                     c3dObject.FeatureId = ent.Handle.Value.ToString();
                 else
                 {
-                    c3dObject.FeatureId = ent.Handle.Value + "_Cogopoint_" + entIndex.ToString();
+                    c3dObject.FeatureId = blockId + "_Cogopoint_" + entIndex.ToString();
                 }
                 c3dObject.NameSpace = task.GUID.ToString();
 

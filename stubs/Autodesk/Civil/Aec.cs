@@ -172,7 +172,9 @@ namespace Autodesk.Aec.PropertyData.DatabaseServices
 
     public static class PropertyDataServices
     {
-        public static ObjectIdCollection GetPropertySets(Autodesk.AutoCAD.DatabaseServices.DBObject obj) => Store.Live(Sets(obj).Cast<ObjectId>());
+        // An object in no database, such as an exploded part, has no property sets.
+        public static ObjectIdCollection GetPropertySets(Autodesk.AutoCAD.DatabaseServices.DBObject obj) =>
+            obj.Database == null ? new ObjectIdCollection() : Store.Live(Sets(obj).Cast<ObjectId>());
 
         public static void AddPropertySet(Autodesk.AutoCAD.DatabaseServices.DBObject obj, ObjectId definitionId)
         {
