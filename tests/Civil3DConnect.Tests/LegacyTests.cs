@@ -14,6 +14,7 @@ using Cyvovo.Novapoint.NDAPI;
 using Cyvovo.Novapoint.Service.Geometry;
 using Novapoint.Service.TaskConnector;
 using Xunit;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Tests
 {
@@ -59,6 +60,30 @@ namespace Civil3DConnect.Tests
             var cogo = (NDAPI_Point)features[5].Geometry;
             Assert.Equal(R(0.02, 0.02, 0.007), R(cogo.X, cogo.Y, cogo.Z));
             Assert.Equal("Old road", legacy.GetProperty("InputFileName"));
+        }
+
+        [Fact]
+        public void AFullCircleAlignmentGoesToTheLegacyTaskAsThreeArcsAroundItsOwnCentreFromItsOwnStartStation()
+        {
+            var civil = CivilApplication.ActiveDocument;
+            var ring = Alignment.Create(civil, "Ring", ObjectId.Null, ObjectId.Null, civil.Styles.AlignmentStyles.Add("Standard"), civil.Styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard"));
+            using (var tr = Document.Database.TransactionManager.StartTransaction())
+            {
+                var alignment = (Alignment)tr.GetObject(ring, OpenMode.ForWrite);
+                alignment.ReferencePointStation = 1000;
+                // Clockwise from (0, 0) around (0, -10): its start is due north of its centre.
+                alignment.Entities.AddFixedCurve(Autodesk.AutoCAD.Geometry.Point3d.Origin, Autodesk.AutoCAD.Geometry.Point3d.Origin, 10, true);
+                tr.Commit();
+            }
+            DCM_NDAPI.Instance.CreateTask(DCM_NDAPI.TaskCategories.NovapointTask, "Ring", out string id, "", true);
+            var legacy = TaskConnectionManager.GetTaskByGUID(new Guid(DCM_NDAPI.DecodeBase64GUID(id)));
+
+            new OldConverter().ConvertToQuadri(Resolve<IApplicationProxy>(), new QuadriTask(legacy, string.Empty),
+                Resolve<IEntityAttributesProvider>(), Resolve<ISettingsHandler>().Load(), Resolve<IC3DReader>());
+
+            DCM_NDAPI.Instance.GetResultFeatures(legacy.GUID.ToString(), false, out var features);
+            Assert.Equal(new[] { (0.0, 0.0, 1000.0, 10.0), (8.66, -15.0, 1020.944, 10.0), (-8.66, -15.0, 1041.888, 10.0) },
+                ((NDAPI_DesignCurve)features.Single().Geometry).HorizontalSegments.Select(p => (Math.Round(p.StartX, 3), Math.Round(p.StartY, 3), Math.Round(p.FromStation, 3), p.FromRadius)));
         }
     }
 }

@@ -85,23 +85,20 @@ namespace Civil3DConnect.Entities
                                             // three equal 120-degree pieces.
                                             if (item.EndPoint.GetDistanceTo(item.StartPoint) < 1E-05)
                                             {
-                                                // This is 120 degrees in radians. Piece i runs from
-                                                // angle i*120 to (i+1)*120, measured from the +X
-                                                // axis about the centre.
-                                                double dblAngle = 2 * Math.PI / 3;
-                                                // The centre is taken one scaled radius to the left
-                                                // of the scaled end point, so the circle starts at
-                                                // angle 0 on its +X side. For example, with an end
-                                                // point of (100, 50), radius 10 and _scale 1, the
-                                                // centre is (90, 50). The first piece then runs from
-                                                // (100, 50) to about (85, 58.66).
-                                                double dblX = item.EndPoint.ScaleBy(_scale, Autodesk.AutoCAD.Geometry.Point2d.Origin).X - item.Radius * _scale;
-                                                double dblY = item.EndPoint.ScaleBy(_scale, Autodesk.AutoCAD.Geometry.Point2d.Origin).Y;
-                                                // Each piece gets a third of the arc's end station,
-                                                // so the pieces start at stations 0, 1/3 and 2/3 of
-                                                // it. For example, an end station of 62.83 gives
-                                                // pieces about 20.94 long.
-                                                double dblLengthDist = (item.EndStation / 3) * _scale;
+                                                // This is 120 degrees in radians, turning the same
+                                                // way as the circle. Piece i runs from i*120 to
+                                                // (i+1)*120 past the start point's angle about the
+                                                // centre.
+                                                double dblAngle = (item.Clockwise ? -2 : 2) * Math.PI / 3;
+                                                // The centre is the arc's own centre, scaled, and the
+                                                // first piece starts at the start point.
+                                                double dblStart = Math.Atan2(item.StartPoint.Y - item.CenterPoint.Y, item.StartPoint.X - item.CenterPoint.X);
+                                                double dblX = item.CenterPoint.ScaleBy(_scale, Autodesk.AutoCAD.Geometry.Point2d.Origin).X;
+                                                double dblY = item.CenterPoint.ScaleBy(_scale, Autodesk.AutoCAD.Geometry.Point2d.Origin).Y;
+                                                // Each piece gets a third of the arc's station range,
+                                                // from its start station. For example, stations 100
+                                                // to 162.83 give pieces about 20.94 long from 100.
+                                                double dblLengthDist = ((item.EndStation - item.StartStation) / 3) * _scale;
 
                                                 for (int i = 0; i < 3; i++)
                                                 {
@@ -110,24 +107,24 @@ namespace Civil3DConnect.Entities
                                                         ElementNo = counter++
                                                     };
 
-                                                    double dblStrX = item.Radius * Math.Cos(dblAngle * i) * _scale;
-                                                    double dblStrY = item.Radius * Math.Sin(dblAngle * i) * _scale;
+                                                    double dblStrX = item.Radius * Math.Cos(dblStart + dblAngle * i) * _scale;
+                                                    double dblStrY = item.Radius * Math.Sin(dblStart + dblAngle * i) * _scale;
 
-                                                    double dblEndX = item.Radius * Math.Cos(dblAngle * (i + 1)) * _scale;
-                                                    double dblEndY = item.Radius * Math.Sin(dblAngle * (i + 1)) * _scale;
+                                                    double dblEndX = item.Radius * Math.Cos(dblStart + dblAngle * (i + 1)) * _scale;
+                                                    double dblEndY = item.Radius * Math.Sin(dblStart + dblAngle * (i + 1)) * _scale;
 
                                                     hElement.StartX = dblX + dblStrX;
                                                     hElement.StartY = dblY + dblStrY;
-                                                    hElement.FromStation = dblLengthDist * i;
-                                                    // The radius is stored negated on both ends, giving
-                                                    // the circle one fixed turning sign and a constant
-                                                    // curvature.
-                                                    hElement.FromRadius = -item.Radius * _scale;
-                                                    hElement.ToRadius = -item.Radius * _scale;
+                                                    hElement.FromStation = item.StartStation * _scale + dblLengthDist * i;
+                                                    // The radius is negative on both ends for a
+                                                    // counter-clockwise circle and positive for a
+                                                    // clockwise one, with a constant curvature.
+                                                    hElement.FromRadius = (item.Clockwise ? 1 : -1) * item.Radius * _scale;
+                                                    hElement.ToRadius = (item.Clockwise ? 1 : -1) * item.Radius * _scale;
 
                                                     hElement.EndX = dblX + dblEndX;
                                                     hElement.EndY = dblY + dblEndY;
-                                                    hElement.ToStation = dblLengthDist * (i + 1);
+                                                    hElement.ToStation = item.StartStation * _scale + dblLengthDist * (i + 1);
 
                                                     designCurve.HorizontalSegments.Add(hElement);
                                                 }
