@@ -214,6 +214,7 @@ namespace Civil3DConnect
                 ts.AddIndex((uint)pti[ts.Vertexes[ts.Vertexes.Count - 2]]);
                 ts.AddIndex((uint)pti[ts.Vertexes[ts.Vertexes.Count - 3]]);
             }
+            tin.data = ts;
             return tin;
         }
 

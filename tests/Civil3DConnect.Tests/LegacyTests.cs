@@ -14,6 +14,8 @@ using Cyvovo.Novapoint.NDAPI;
 using Cyvovo.Novapoint.Service.Geometry;
 using Novapoint.Service.TaskConnector;
 using Xunit;
+using FeatureLinePoint = Autodesk.Civil.DatabaseServices.FeatureLinePoint;
+using FeatureLinePointCollection = Autodesk.Civil.DatabaseServices.FeatureLinePointCollection;
 using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Tests
@@ -60,6 +62,20 @@ namespace Civil3DConnect.Tests
             var cogo = (NDAPI_Point)features[5].Geometry;
             Assert.Equal(R(0.02, 0.02, 0.007), R(cogo.X, cogo.Y, cogo.Z));
             Assert.Equal("Old road", legacy.GetProperty("InputFileName"));
+        }
+
+        [Fact]
+        public void TheOlderReaderStitchesTwoFeatureLinesIntoATinStrip()
+        {
+            FeatureLinePointCollection Line(double y) => new FeatureLinePointCollection
+            {
+                new FeatureLinePoint { XYZ = new Autodesk.AutoCAD.Geometry.Point3d(0, y, 1) }, new FeatureLinePoint { XYZ = new Autodesk.AutoCAD.Geometry.Point3d(10, y, 2) },
+            };
+
+            var strip = new C3DReader().CreateTinfrom2Polyline(Line(0), Line(5)).data;
+
+            Assert.Equal(new[] { 0.0, 0.0, 10.0, 10.0 }, strip.Vertexes.Select(v => v.X));
+            Assert.Equal(6, strip.Indexes.Count);
         }
 
         [Fact]
