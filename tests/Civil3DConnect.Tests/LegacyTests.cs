@@ -16,7 +16,6 @@ using Novapoint.Service.TaskConnector;
 using Xunit;
 using FeatureLinePoint = Autodesk.Civil.DatabaseServices.FeatureLinePoint;
 using FeatureLinePointCollection = Autodesk.Civil.DatabaseServices.FeatureLinePointCollection;
-using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 
 namespace Civil3DConnect.Tests
 {
@@ -81,16 +80,7 @@ namespace Civil3DConnect.Tests
         [Fact]
         public void AFullCircleAlignmentGoesToTheLegacyTaskAsThreeArcsAroundItsOwnCentreFromItsOwnStartStation()
         {
-            var civil = CivilApplication.ActiveDocument;
-            var ring = Alignment.Create(civil, "Ring", ObjectId.Null, ObjectId.Null, civil.Styles.AlignmentStyles.Add("Standard"), civil.Styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard"));
-            using (var tr = Document.Database.TransactionManager.StartTransaction())
-            {
-                var alignment = (Alignment)tr.GetObject(ring, OpenMode.ForWrite);
-                alignment.ReferencePointStation = 1000;
-                // Clockwise from (0, 0) around (0, -10): its start is due north of its centre.
-                alignment.Entities.AddFixedCurve(Autodesk.AutoCAD.Geometry.Point3d.Origin, Autodesk.AutoCAD.Geometry.Point3d.Origin, 10, true);
-                tr.Commit();
-            }
+            var ring = AddRing();
             DCM_NDAPI.Instance.CreateTask(DCM_NDAPI.TaskCategories.NovapointTask, "Ring", out string id, "", true);
             var legacy = TaskConnectionManager.GetTaskByGUID(new Guid(DCM_NDAPI.DecodeBase64GUID(id)));
 

@@ -5,6 +5,9 @@ using System.Reflection;
 using Autofac;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.Civil.ApplicationServices;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 using Brimeto.Quadri.ConnectorCommon.Logging;
 using Brimeto.Quadri.ConnectorCommon.Quadri;
 using Brimeto.Quadri.ConnectorCommon.UI;
@@ -86,6 +89,21 @@ namespace Civil3DConnect.Tests
             tr.AddNewlyCreatedDBObject(entity, true);
             tr.Commit();
             return id;
+        }
+
+        /// <summary>
+        /// A full circle alignment from station 1000, clockwise from (0, 0) around (0, -10): its start is due north of its centre.
+        /// </summary>
+        protected ObjectId AddRing()
+        {
+            var civil = CivilApplication.ActiveDocument;
+            var ring = Alignment.Create(civil, "Ring", ObjectId.Null, ObjectId.Null, civil.Styles.AlignmentStyles.Add("Standard"), civil.Styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard"));
+            using var tr = Document.Database.TransactionManager.StartTransaction();
+            var alignment = (Alignment)tr.GetObject(ring, OpenMode.ForWrite);
+            alignment.ReferencePointStation = 1000;
+            alignment.Entities.AddFixedCurve(Point3d.Origin, Point3d.Origin, 10, true);
+            tr.Commit();
+            return ring;
         }
 
         /// <summary>

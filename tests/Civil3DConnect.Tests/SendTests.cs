@@ -193,16 +193,7 @@ namespace Civil3DConnect.Tests
         [Fact]
         public void AFullCircleAlignmentIsSentAsThreeArcsAroundItsOwnCentreTurningItsOwnWay()
         {
-            var civil = CivilApplication.ActiveDocument;
-            var ring = Alignment.Create(civil, "Ring", ObjectId.Null, ObjectId.Null, civil.Styles.AlignmentStyles.Add("Standard"), civil.Styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard"));
-            using (var tr = Document.Database.TransactionManager.StartTransaction())
-            {
-                var alignment = (Alignment)tr.GetObject(ring, OpenMode.ForWrite);
-                alignment.ReferencePointStation = 1000;
-                // Clockwise from (0, 0) around (0, -10): its start is due north of its centre.
-                alignment.Entities.AddFixedCurve(Point3d.Origin, Point3d.Origin, 10, true);
-                tr.Commit();
-            }
+            var ring = AddRing();
 
             var pieces = ((NDAPI_DesignCurve)Send(new[] { ring }).Item1.Single().Geometry).HorizontalSegments;
 
