@@ -121,8 +121,8 @@ internal partial class OldConverter
                 {
                     var c3dObject = new C3DObject(EntityProxy.ToProxy(ent), multiSurface, sCogoPointName, "CogoPointMultiFace", ent.Layer);
                     // A CogoPoint keeps its bare decimal handle as the id. Any other entity gets
-                    // its block id plus the index, so the second reference exploded from the point
-                    // with handle 673 at index 3 gives "673_1_Cogopoint_3".
+                    // its block id plus the index, so a reference at place 1 among the parts exploded
+                    // from the point with handle 673, at index 3, gives "673_1_Cogopoint_3".
                     if (ent is CogoPoint)
                         c3dObject.FeatureId = ent.Handle.Value.ToString();
                     else
